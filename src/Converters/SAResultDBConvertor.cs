@@ -1,0 +1,29 @@
+using System;
+using System.Globalization;
+using System.Windows.Data;
+
+namespace SignalStudio.Converters
+{
+    public class SAResultDBConvertor : IValueConverter
+    {
+        /// <summary>
+        /// Values outside ±900 are shown as "--", the same as double.MinValue. For example, 12.345
+        /// gives "12.35 dB" in a culture using '.'.
+        /// </summary>
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            var val = (double)value;
+            if (val == double.MinValue || val < -900 || val > 900)
+            {
+                return "--";
+            }
+
+            return val.ToString("0.00") + " dB";
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            return null;
+        }
+    }
+}
