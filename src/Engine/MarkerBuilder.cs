@@ -74,13 +74,13 @@ namespace SignalStudio.Engine
 
             #region Analyzing input waveform information
             
-            // A MarkerRouting value k names marker index k - 1, and Zero means not routed.
+            // A MarkerRouting value k names marker index k - 1, and Unconnected means not routed.
             // InputMapping[k] records what input marker k carries; for example, pulse routing 2
             // marks index 1.
             MarkerMappingEnum[] InputMapping = new MarkerMappingEnum[4];
-            if (this.Input.MarkerRoutingAlcHold != MarkerRouting.Zero)
+            if (this.Input.MarkerRoutingAlcHold != MarkerRouting.Unconnected)
                 InputMapping[(int)this.Input.MarkerRoutingAlcHold - 1] = MarkerMappingEnum.Alc;
-            if (this.Input.MarkerRoutingPulse != MarkerRouting.Zero)
+            if (this.Input.MarkerRoutingPulse != MarkerRouting.Unconnected)
                 InputMapping[(int)this.Input.MarkerRoutingPulse - 1] = MarkerMappingEnum.Pulse;
             
             for (int i = 0; i < this.MarkerMappings.Length; i++)
