@@ -22,9 +22,10 @@ namespace SignalStudio.Engine
                 // A second Start while running reuses the current instance.
                 if (!this.Started)
                 {
-                    // If the ProgID is not registered this yields null and CreateInstance throws,
-                    // which the catch below turns into Started = false.
-                    var appType = Type.GetTypeFromProgID("Matlab.Desktop.Application");
+                    // Where COM finds no ProgID (not registered, or no COM as under Mono) a loaded
+                    // type carrying it stands in; without one this yields null and CreateInstance
+                    // throws, which the catch below turns into Started = false.
+                    var appType = TypeFromProgId("Matlab.Desktop.Application");
                     this.matlab = Activator.CreateInstance(appType) as MLApp.MLApp;
                     this.Started = true;
                 }

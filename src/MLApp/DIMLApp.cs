@@ -8,7 +8,6 @@ namespace MLApp
     /// dispatch ids must match the engine's type library, so neither may be edited by hand.
     /// </summary>
     [global::System.Runtime.InteropServices.GuidAttribute("669CEC93-6E22-11CF-A4D6-00A024583C19")]
-    [global::System.Runtime.InteropServices.TypeIdentifierAttribute()]
     [global::System.Runtime.InteropServices.InterfaceTypeAttribute(global::System.Runtime.InteropServices.ComInterfaceType.InterfaceIsIDispatch)]
     [global::System.Runtime.InteropServices.ComImportAttribute()]
     public interface DIMLApp
