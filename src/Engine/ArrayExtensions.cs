@@ -37,7 +37,7 @@ namespace SignalStudio.Engine
 
         /// <summary>
         /// Elements start to end, both included. When circular, indices outside the array wrap
-        /// around it, negative ones too.
+        /// around it, negative ones too; otherwise they read as zero (default).
         /// </summary>
         public static T[] Range<T>(this T[] array, int start, int end, bool circular)
         {
@@ -50,7 +50,7 @@ namespace SignalStudio.Engine
                     j = ((j % array.Length) + array.Length) % array.Length;
                 }
 
-                result[i] = array[j];
+                result[i] = j >= 0 && j < array.Length ? array[j] : default(T);
             }
 
             return result;

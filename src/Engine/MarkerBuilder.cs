@@ -105,7 +105,7 @@ namespace SignalStudio.Engine
             {
                 if (this.MarkerMappings[i] == MarkerMappingEnum.AllZero)
                 {
-                    outputM.SetBits(i, 0, outputM.Length - 1, 0);
+                    outputM.SetBits(i, 0, outputM.Length, 0);
                     // After clearing, only the first 50 samples are set to 1.
                     outputM.SetBits(i, 0, 50, 1);
                 }
