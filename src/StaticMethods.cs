@@ -54,6 +54,30 @@ namespace SignalStudio
         }
 
         /// <summary>
+        /// Compares firmware revisions such as "A.14.05" and "A.14" part by part (split at '.'):
+        /// numbers as numbers, other parts as text. Where one runs out first, the longer is the
+        /// greater. Gives -1, 0 or 1; a null revision counts as empty.
+        /// </summary>
+        public static int CompareVersion(string version, string minimum, bool ignoreCase)
+        {
+            var a = (version ?? string.Empty).Split('.');
+            var b = (minimum ?? string.Empty).Split('.');
+            for (int i = 0; i < Math.Min(a.Length, b.Length); i++)
+            {
+                int x, y;
+                int result = int.TryParse(a[i], out x) && int.TryParse(b[i], out y)
+                    ? x.CompareTo(y)
+                    : string.Compare(a[i], b[i], ignoreCase ? StringComparison.OrdinalIgnoreCase : StringComparison.Ordinal);
+                if (result != 0)
+                {
+                    return Math.Sign(result);
+                }
+            }
+
+            return a.Length.CompareTo(b.Length);
+        }
+
+        /// <summary>
         /// Deletes a temporary file; a file that is missing or in use is left alone.
         /// </summary>
         public static void DeleteTemp(string fileName)

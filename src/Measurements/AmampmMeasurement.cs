@@ -1,4 +1,3 @@
-using SignalStudio.Common;
 using SignalStudio.Engine;
 using System;
 

@@ -104,7 +104,7 @@ namespace SignalStudio.Measurements.ACP
                     return "Ext1";
                 case SATriggerSource.EXT2:
                     return "Ext2";
-                case SATriggerSource.IMM:
+                case SATriggerSource.Immediate:
                     if (fastPower)
                         return "Free";
                     else

@@ -1,5 +1,3 @@
-using SignalStudio.Common;
-
 namespace SignalStudio.Measurements.ACP
 {
     /// <summary>

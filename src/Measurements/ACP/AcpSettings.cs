@@ -75,7 +75,7 @@ namespace SignalStudio.Measurements.ACP
         {
             OffsetName = name;
             OffsetIndex = index;
-            this.OffsetFreqState = state ? ParameterOnOff.ON : ParameterOnOff.OFF;
+            this.OffsetFreqState = state ? ParameterOnOff.On : ParameterOnOff.Off;
             this.OffsetFreq = offsetFreq;
             this.IntegBW = integBW;
             this.RelLimitCar = carRelLimit;
@@ -95,7 +95,7 @@ namespace SignalStudio.Measurements.ACP
             double carRelLimit, double psdRelLimit, double alimit = 0.0, FailMask mask = FailMask.Absolute,
              OffsetFreqDefine offsetFreqDefine = OffsetFreqDefine.CenterToCenter, OffsetSide offsetSide = OffsetSide.Both)
         {
-            this.OffsetFreqState = state ? ParameterOnOff.ON : ParameterOnOff.OFF;
+            this.OffsetFreqState = state ? ParameterOnOff.On : ParameterOnOff.Off;
             this.OffsetFreq = offsetFreq;
             this.IntegBW = integBW;
             this.RelLimitCar = carRelLimit;

@@ -1,9 +1,6 @@
 using System.Linq;
 using System.Threading;
 using SignalStudio.Measurements;
-using SignalStudio.Models;
-using SignalStudio.Windows;
-using SignalStudio.Doc;
 using System.Collections.Generic;
 using System;
 using System.Diagnostics;
@@ -28,7 +25,7 @@ namespace SignalStudio.Measurements.ACP
 
             var sa = connection.SA;
 
-            if (m_AcpSettings.SignalAnalyzerState == SignalAnalyzerState.Preset)
+            if (m_AcpSettings.SignalAnalyzerState == InstrumentStateRegister.None)
             {
                 sa.Send("INST:SEL SA");
                 sa.Send("CONF:ACP");
@@ -112,7 +109,7 @@ namespace SignalStudio.Measurements.ACP
             }
             else
             {
-                // The enum's numeric value is used as the recall register, so every non-Preset
+                // The enum's numeric value is used as the recall register, so every non-None
                 // member must match a saved state number.
                 sa.Send("*RCL " + Convert.ToInt16(m_AcpSettings.SignalAnalyzerState));
 
