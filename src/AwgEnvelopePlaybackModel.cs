@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.Composition;
-using SignalStudio.ComponentModel;
 using SignalStudio.Hardware.EnvelopePlayback;
 
 namespace SignalStudio

@@ -48,7 +48,19 @@ namespace SignalStudio
             new MarkerChannel(markers, 2), new MarkerChannel(markers, 3)
         };
 
+        /// <summary>
+        /// The root mean square magnitude of the samples.
+        /// </summary>
+        public double Rms => throw new System.NotImplementedException();
+
         public Complex[] IQArray() => iq;
+
+        public void UpdateExportService(ExportServiceBase service) => throw new System.NotImplementedException();
+
+        /// <summary>
+        /// Writes the waveform to a waveform file in the temporary folder and returns its name.
+        /// </summary>
+        public string ExportToTempFile(string name) => throw new System.NotImplementedException();
 
         public byte[] MarkerArray() => markers;
 

@@ -70,30 +70,45 @@ namespace SignalStudio
             return new Setting<TValue> { Name = name, DisplayName = name };
         }
 
+        protected static Setting<T> NewSetting<T>(string name, T value) => new Setting<T> { Name = name, DisplayName = name }.Init(value);
+
+        protected static Setting<T> NewHiddenSetting<T>(string name, T value)
+        {
+            var setting = NewSetting(name, value);
+            setting.Visible = false;
+            return setting;
+        }
+
+        protected static DoubleSetting NewDoubleSetting(string name, double value)
+        {
+            var setting = new DoubleSetting { Name = name, DisplayName = name };
+            setting.Init(value);
+            return setting;
+        }
+
         public void UpdateSettingList(List<Setting> settings)
         {
             settingList = settings;
         }
 
         /// <summary>
-        /// The visible settings; a setting holding a model stands for that model's visible
+        /// The visible settings; a visible setting holding a model stands for that model's visible
         /// settings.
         /// </summary>
         public IEnumerable<Setting> DetailSettings()
         {
-            foreach (var setting in SettingList)
+            foreach (var setting in SettingList.Where(x => x.Visible))
             {
                 var model = setting.ObjectValue as ModelBase;
-                if (model != null)
-                {
-                    foreach (var inner in model.DetailSettings())
-                    {
-                        yield return inner;
-                    }
-                }
-                else if (setting.Visible)
+                if (model == null)
                 {
                     yield return setting;
+                    continue;
+                }
+
+                foreach (var inner in model.DetailSettings())
+                {
+                    yield return inner;
                 }
             }
         }

@@ -1,0 +1,46 @@
+namespace SignalStudio
+{
+    /// <summary>
+    /// The settings of one instrument and the driver that talks to it.
+    /// </summary>
+    public class InstrumentModel : ModelBase
+    {
+        public Setting<string> AddressSetting = new Setting<string> { Name = "Address", DisplayName = "Address" }.Init(string.Empty);
+
+        /// <summary>
+        /// Not shown in the settings grid; its PropertyChanged tells views about connection
+        /// changes.
+        /// </summary>
+        public Setting<bool> IsConnectedSetting = new Setting<bool> { Name = "IsConnected", DisplayName = "Connected", Visible = false }.Init(false);
+
+        public Instrument Driver { get; set; }
+
+        public string Address
+        {
+            get { return AddressSetting.Value; }
+            set { AddressSetting.Value = value; }
+        }
+
+        public bool IsConnected
+        {
+            get { return IsConnectedSetting.Value; }
+            set { IsConnectedSetting.Value = value; }
+        }
+
+        /// <summary>
+        /// Connects through the given driver, or through this model's own one at Address when
+        /// none is given.
+        /// </summary>
+        public virtual void Connect(Instrument driver)
+        {
+            if (driver == null)
+            {
+                driver = Driver;
+                driver.Address = Address;
+            }
+
+            driver.HardwareResource.UpdateConnection(driver);
+            IsConnected = driver.HardwareResource.Connected;
+        }
+    }
+}
