@@ -22,6 +22,7 @@ namespace SignalStudio
     {
         private readonly Complex[] iq;
         private readonly byte[] markers;
+        private ExportServiceBase exportService;
 
         public SmallWaveform64(Complex[] iq, byte[] markers)
         {
@@ -51,16 +52,23 @@ namespace SignalStudio
         /// <summary>
         /// The root mean square magnitude of the samples.
         /// </summary>
-        public double Rms => throw new System.NotImplementedException();
+        public double Rms => System.Math.Sqrt(ArrayExtensions.Power(iq));
 
         public Complex[] IQArray() => iq;
 
-        public void UpdateExportService(ExportServiceBase service) => throw new System.NotImplementedException();
+        /// <summary>
+        /// The service ExportToTempFile writes through.
+        /// </summary>
+        public void UpdateExportService(ExportServiceBase service)
+        {
+            exportService = service;
+        }
 
         /// <summary>
-        /// Writes the waveform to a waveform file in the temporary folder and returns its name.
+        /// Writes the waveform to a waveform file in the temporary folder and returns its name;
+        /// without an export service, through a plain one.
         /// </summary>
-        public string ExportToTempFile(string name) => throw new System.NotImplementedException();
+        public string ExportToTempFile(string name) => (exportService ?? new ExportServiceBase()).Export(this, name);
 
         public byte[] MarkerArray() => markers;
 

@@ -52,13 +52,7 @@ namespace SignalStudio
         {
             var sa = connection.SA;
             sa.ConfigIQWaveform();
-            sa.SendNumber(":FREQuency:CENTer", frequency);
-            sa.TriggerSource = triggerSource;
-            sa.SendNumber(":TRIGger:" + triggerSource + ":DELay", triggerDelay);
-            if (triggerSource != SATriggerSource.Immediate)
-            {
-                sa.SendNumber(":TRIGger:" + triggerSource + ":LEVel", triggerLevel);
-            }
+            sa.ConfigureCapture(frequency, triggerSource, triggerDelay, triggerLevel);
 
             if (refPowerMode == AutoManual.Auto)
             {

@@ -197,6 +197,8 @@ namespace SignalStudio
             return HardwareResource;
         }
 
+        protected static string OnOff(bool value) => value ? "ON" : "OFF";
+
         /// <summary>
         /// Sends a command whose last argument is a definite-length block.
         /// </summary>

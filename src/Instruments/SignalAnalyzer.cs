@@ -77,6 +77,35 @@ namespace SignalStudio
         }
 
         /// <summary>
+        /// Tunes the IQ capture and sets its trigger: delay in seconds, level in volts (external
+        /// triggers only).
+        /// </summary>
+        public void ConfigureCapture(double frequency, SATriggerSource triggerSource, double triggerDelay, double triggerLevel)
+        {
+            SendNumber(":FREQuency:CENTer", frequency);
+            TriggerSource = triggerSource;
+            SendNumber(":TRIGger:" + triggerSource + ":DELay", triggerDelay);
+            if (triggerSource != SATriggerSource.Immediate)
+            {
+                SendNumber(":TRIGger:" + triggerSource + ":LEVel", triggerLevel);
+            }
+        }
+
+        /// <summary>
+        /// Sends the model's frequency, trigger and sample rate, and its range when that is set by
+        /// hand.
+        /// </summary>
+        public void UpdateModelToInstrument(SignalAnalyzerModel model)
+        {
+            ConfigureCapture(model.Frequency, model.TriggerSource, model.TriggerDelay, model.TriggerLevel);
+            SendNumber(":WAVeform:SRATe", model.SampleRate);
+            if (model.RefPowerMode == AutoManual.Manual)
+            {
+                AdjustRange(model.RefPower);
+            }
+        }
+
+        /// <summary>
         /// Lets the analyzer set its range from the peak of measureTime samples at sampleRate.
         /// </summary>
         public void AutoRange(double sampleRate, int measureTime)

@@ -10,6 +10,10 @@ namespace SignalStudio
     /// </summary>
     public class SignalGenerator : Instrument
     {
+        public SignalGenerator()
+        {
+        }
+
         public SignalGenerator(string address)
             : base(address)
         {
@@ -55,6 +59,17 @@ namespace SignalStudio
         public PowerSearchReference PowerSearchReference
         {
             set { Send(":POWer:ALC:SEARch:REFerence " + value); }
+        }
+
+        /// <summary>
+        /// Sends the model's frequency, level, ARB sample clock and ALC state.
+        /// </summary>
+        public void UpdateModelToInstrument(SignalGeneratorModel model)
+        {
+            SendNumber(":FREQuency", model.Frequency);
+            Amplitude = model.Amplitude;
+            SendNumber(":RADio:ARB:SCLock:RATE", model.SampleClock);
+            Send(":POWer:ALC " + OnOff(model.AlcEnabled));
         }
 
         /// <summary>
@@ -130,8 +145,6 @@ namespace SignalStudio
         {
             return fileName.IndexOf(':') >= 0 ? fileName : unit + ":" + fileName;
         }
-
-        private static string OnOff(bool value) => value ? "ON" : "OFF";
 
         private static string MarkerName(MarkerRouting routing)
         {

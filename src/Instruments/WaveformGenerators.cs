@@ -13,6 +13,27 @@ namespace SignalStudio
         protected ArbitraryWaveformGenerator()
         {
         }
+
+        public bool OutputEnabled
+        {
+            set { Send(":OUTPut:STATe " + OnOff(value)); }
+        }
+
+        /// <summary>
+        /// Makes a waveform in the generator's memory the arbitrary waveform.
+        /// </summary>
+        public void SelectWaveform(string name)
+        {
+            Send(":SOURce:FUNCtion:ARBitrary \"" + name + "\"");
+        }
+
+        /// <summary>
+        /// Switches the output function to the selected arbitrary waveform.
+        /// </summary>
+        public void PlayArbitrary()
+        {
+            Send(":SOURce:FUNCtion ARB");
+        }
     }
 
     /// <summary>

@@ -97,11 +97,18 @@ namespace SignalStudio
         }
 
         /// <summary>
-        /// Connects, ranges, and captures CaptureLength samples.
+        /// Connects, ranges, and captures CaptureLength samples, on a connection of its own.
         /// </summary>
         public Complex[] Capture()
         {
-            throw new NotImplementedException();
+            using (var connection = Build())
+            {
+                Connect(connection);
+                GetEngine(typeof(Ranger))?.Run(connection);
+                var capture = CreateIQCapture();
+                capture.Run(connection);
+                return capture.Output;
+            }
         }
     }
 
@@ -182,14 +189,19 @@ namespace SignalStudio
 
         public virtual bool CanSupportRealtime() => false;
 
+        /// <summary>
+        /// The connection's envelope generator plays its selected waveform; its output is switched
+        /// as the model's OutputEnabled says.
+        /// </summary>
         public virtual void Play(Connection connection)
         {
-            throw new NotImplementedException();
+            connection.Awg.PlayArbitrary();
+            connection.Awg.OutputEnabled = EnvelopeSignalGeneratorModel.OutputEnabledSetting.Value;
         }
 
         public virtual void SelectWaveform(Connection connection, string waveformName)
         {
-            throw new NotImplementedException();
+            connection.Awg.SelectWaveform(waveformName);
         }
     }
 

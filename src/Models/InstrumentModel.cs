@@ -29,7 +29,7 @@ namespace SignalStudio
 
         /// <summary>
         /// Connects through the given driver, or through this model's own one at Address when
-        /// none is given.
+        /// none is given. The own driver's HardwareResource then tells what answered.
         /// </summary>
         public virtual void Connect(Instrument driver)
         {
@@ -39,8 +39,9 @@ namespace SignalStudio
                 driver.Address = Address;
             }
 
-            driver.HardwareResource.UpdateConnection(driver);
-            IsConnected = driver.HardwareResource.Connected;
+            var resource = (Driver ?? driver).HardwareResource;
+            resource.UpdateConnection(driver);
+            IsConnected = resource.Connected;
         }
     }
 }

@@ -37,6 +37,14 @@ namespace SignalStudio
         public Setting<MarkerRouting> MarkerRoutingPulseSetting = NewSetting("MarkerRoutingPulse", MarkerRouting.Unconnected);
         public Setting<PowerSearchReference> PowerSearchReferenceSetting = NewSetting("PowerSearchReference", PowerSearchReference.Modulated);
 
+        /// <summary>
+        /// The driver starts without an address; Connect gives it Address.
+        /// </summary>
+        public SignalGeneratorModel()
+        {
+            Driver = new SignalGenerator();
+        }
+
         public double Frequency { get { return FrequencySetting.Value; } set { FrequencySetting.Value = value; } }
         public double Amplitude { get { return AmplitudeSetting.Value; } set { AmplitudeSetting.Value = value; } }
         public double SampleClock { get { return SampleClockSetting.Value; } set { SampleClockSetting.Value = value; } }

@@ -12,23 +12,28 @@ namespace Instruments
     /// plays when it is a waveform file (.wfm, whose sample rate it takes) or raw big-endian
     /// int16 I/Q pairs (played at the ARB sample clock). The level is the RMS power of the whole
     /// waveform; with the ARB off, RF output gives the bare carrier. The marker outputs follow
-    /// the playing waveform's marker bits.
+    /// the playing waveform's marker bits. With ALC off the level is right only while power search
+    /// is on or after a search (ONCE) since the level, frequency or waveform last changed; else it
+    /// runs UnlevelledError dB off. The ARB sample clock is licensed up to 100 MHz, up to 200 MHz
+    /// with option 655 or 657; beyond that the ARB does not start (error +703).
     /// </summary>
     public class SignalGeneratorDevice : ScpiDevice
     {
+        public const double UnlevelledError = -2;
+
         private static readonly string[] Units = { "SWFM1", "WFM1", "NVWFM" };
 
         private readonly Dictionary<string, StoredWaveform> files = new Dictionary<string, StoredWaveform>(StringComparer.OrdinalIgnoreCase);
         private double frequency, power, sampleClock;
-        private bool rfOn, arbOn, customOn, alcOn;
-        private string selected, alcHold, pulse, search, searchReference;
+        private bool rfOn, arbOn, customOn, alcOn, searchOn, searched;
+        private string selected, alcHold, pulse, searchReference;
 
         public SignalGeneratorDevice()
             : base("N5182B", "B.01.80", "656")
         {
             Reset();
-            Number("[:SOURce]:FREQuency[:CW]", () => frequency, v => frequency = v);
-            Number("[:SOURce]:POWer[:LEVel][:IMMediate][:AMPLitude]", () => power, v => power = v);
+            Number("[:SOURce]:FREQuency[:CW]", () => frequency, v => { frequency = v; searched = false; });
+            Number("[:SOURce]:POWer[:LEVel][:IMMediate][:AMPLitude]", () => power, v => { power = v; searched = false; });
             Switch(":OUTPut[:STATe]", () => rfOn, v => rfOn = v);
             Switch("[:SOURce]:RADio:ARB[:STATe]", () => arbOn, v => Arb(v));
             Switch("[:SOURce]:RADio:CUSTom[:STATe]", () => customOn, v => { customOn = v; arbOn &= !v; });
@@ -38,7 +43,7 @@ namespace Instruments
             Text("[:SOURce]:RADio:ARB:MDEStination:PULSe", () => pulse, v => pulse = Choose(v, "NONE", "M1", "M2", "M3", "M4"));
             On("[:SOURce]:RADio:ARB:MARKer:SET", SetMarker);
             Switch("[:SOURce]:POWer:ALC[:STATe]", () => alcOn, v => alcOn = v);
-            Text("[:SOURce]:POWer:ALC:SEARch", () => search, v => search = Choose(v, "ON", "OFF", "ONCE", "1", "0"));
+            On("[:SOURce]:POWer:ALC:SEARch", Search);
             Text("[:SOURce]:POWer:ALC:SEARch:REFerence", () => searchReference, v => searchReference = Choose(v, "FIXed", "MODulated"));
             On(":CALibration:IQ:DC", c => { });
             On(":MMEMory:DATA", Data);
@@ -56,7 +61,8 @@ namespace Instruments
                 waveform = null;
             }
 
-            return rfOn || waveform != null ? new Output(frequency, rfOn ? power : double.NaN, waveform, sampleClock) : null;
+            double level = alcOn || searchOn || searched ? power : power + UnlevelledError;
+            return rfOn || waveform != null ? new Output(frequency, rfOn ? level : double.NaN, waveform, sampleClock) : null;
         }
 
         protected override void Reset()
@@ -66,9 +72,9 @@ namespace Instruments
             sampleClock = 100e6;
             rfOn = arbOn = customOn = false;
             alcOn = true;
+            searchOn = searched = false;
             selected = string.Empty;
             alcHold = pulse = "NONE";
-            search = "OFF";
             searchReference = "FIXED";
         }
 
@@ -119,7 +125,8 @@ namespace Instruments
         {
             var file = File(fileName, true);
             selected = fileName;
-            if (!double.IsNaN(file.SampleRate))
+            searched = false;
+            if (file.SampleRate > 0)
             {
                 sampleClock = file.SampleRate;
             }
@@ -135,10 +142,31 @@ namespace Instruments
             if (on)
             {
                 File(selected, true);
+                double licensed = Options.Split(',').Any(x => x == "655" || x == "657") ? 200e6 : 100e6;
+                if (sampleClock > licensed)
+                {
+                    throw new ScpiException(703, "License required;sample clock above " + Format(licensed));
+                }
             }
 
             arbOn = on;
             customOn &= !on;
+        }
+
+        /// <summary>
+        /// ON|OFF|1|0 switches the power search; ONCE searches now.
+        /// </summary>
+        private void Search(Call c)
+        {
+            if (c.IsQuery)
+            {
+                c.Reply(searchOn ? "1" : "0");
+                return;
+            }
+
+            var value = Choose(c.Text(0), "ON", "OFF", "ONCE", "1", "0");
+            searched |= value == "ONCE";
+            searchOn = value == "ONCE" ? searchOn : value == "ON" || value == "1";
         }
 
         /// <summary>
