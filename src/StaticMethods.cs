@@ -1,5 +1,8 @@
 using System;
+using System.Globalization;
 using System.IO;
+using System.Reflection;
+using System.Threading;
 
 namespace SignalStudio
 {
@@ -71,6 +74,24 @@ namespace SignalStudio
             catch (UnauthorizedAccessException)
             {
             }
+        }
+
+        /// <summary>
+        /// The folder that holds the assembly's file.
+        /// </summary>
+        public static string GetAssemblyDirectory(Assembly assembly)
+        {
+            return Path.GetDirectoryName(assembly.Location);
+        }
+
+        /// <summary>
+        /// Gives the current thread the culture the program starts with (en-US), so numbers and
+        /// dates on a worker thread are formatted as on the UI thread.
+        /// </summary>
+        public static void UpdateCulture()
+        {
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("en-US");
+            Thread.CurrentThread.CurrentUICulture = new CultureInfo("en-US");
         }
     }
 }

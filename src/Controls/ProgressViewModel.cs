@@ -60,9 +60,9 @@ namespace SignalStudio.Controls
             this.DisplayName = string.Empty;
         }
 
-        protected override void OnActivate()
+        protected override async Task OnActivateAsync(System.Threading.CancellationToken cancellationToken)
         {
-            base.OnActivate();
+            await base.OnActivateAsync(cancellationToken);
 
             Task.Factory.StartNew(() =>
                 {
@@ -96,7 +96,7 @@ namespace SignalStudio.Controls
                 })
                .ContinueWith(t =>
                {
-                   this.TryClose();
+                   this.TryCloseAsync();
                });
         }
 
@@ -105,10 +105,10 @@ namespace SignalStudio.Controls
             CancelPending = true;
         }
 
-        public override void CanClose(Action<bool> callback)
+        public override Task<bool> CanCloseAsync(System.Threading.CancellationToken cancellationToken = default)
         {
             // Refuses to close while the work is still running.
-            callback(Completed);
+            return Task.FromResult(Completed);
         }
 
     }

@@ -85,7 +85,7 @@ namespace SignalStudio.Converters
                     .Select(x => System.Linq.Expressions.Expression.Parameter(typeof(bool), x.ToString()))
                     .ToArray();
 
-                var lambda = DynamicExpression.ParseLambda(
+                var lambda = System.Linq.Dynamic.DynamicExpression.ParseLambda(
                     parameters,
                     typeof(bool),
                     expression,

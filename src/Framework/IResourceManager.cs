@@ -1,4 +1,3 @@
-using SignalStudio.Framework.Properties;
 using System.IO;
 
 namespace SignalStudio.Framework
