@@ -118,17 +118,17 @@ namespace SignalStudio.Controls
 
         public void OK()
         {
-            TryClose(true);
+            TryCloseAsync(true);
         }
 
         public void DoubleClick()
         {
-            TryClose(true);
+            TryCloseAsync(true);
         }
 
         public void Cancel()
         {
-            TryClose(false);
+            TryCloseAsync(false);
         }
     }
 }

@@ -3,6 +3,8 @@ using System.Linq;
 using System.ComponentModel.Composition;
 using SignalStudio.Converters;
 using System.ComponentModel;
+using System.Threading;
+using System.Threading.Tasks;
 
 namespace SignalStudio.Hardware
 {    
@@ -59,11 +61,11 @@ namespace SignalStudio.Hardware
             selectedDisplayName = HardwareManager.GetItems().FirstOrDefault(x => x.Selected).DisplayName;            
         }
 
-        protected override void OnActivate()
+        protected override async Task OnActivateAsync(CancellationToken cancellationToken)
         {
-            // Navigate runs first so that base.OnActivate finds an active item already set.
+            // Navigate runs first so that base.OnActivateAsync finds an active item already set.
             Navigate();
-            base.OnActivate();
+            await base.OnActivateAsync(cancellationToken);
 
             foreach (var item in HardwareManager.GetItems())
             {
@@ -71,9 +73,9 @@ namespace SignalStudio.Hardware
             }
         }
 
-        protected override void OnDeactivate(bool close)
+        protected override async Task OnDeactivateAsync(bool close, CancellationToken cancellationToken)
         {
-            base.OnDeactivate(close);
+            await base.OnDeactivateAsync(close, cancellationToken);
 
             foreach (var item in HardwareManager.GetItems())
             {
@@ -105,7 +107,7 @@ namespace SignalStudio.Hardware
 
             // Throws if no item is Selected.
             var viewModel = hardwareModel.CreateViewModel();
-            ActivateItem(viewModel as IScreen);
+            ActivateItemAsync(viewModel as IScreen);
         }
     }
 }

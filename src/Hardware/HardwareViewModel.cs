@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Linq;
 using System.Threading.Tasks;
 using Caliburn.Micro;
-using SignalStudio.ComponentModel;
 using SignalStudio.Controls;
 using SignalStudio.Framework;
 using SignalStudio.Framework.Results;
@@ -27,17 +26,17 @@ namespace SignalStudio.Hardware
 			connected = model.IsConnected;
 		}
 
-		protected override void OnActivate()
+		protected override async Task OnActivateAsync(System.Threading.CancellationToken cancellationToken)
 		{
-			base.OnActivate();
+			await base.OnActivateAsync(cancellationToken);
 
-			// Handlers are attached only while active and removed again in OnDeactivate.
+			// Handlers are attached only while active and removed again in OnDeactivateAsync.
 			Model.SubModels().ForEach(x => x.IsConnectedSetting.PropertyChanged += IsConnectedSetting_PropertyChanged);
 		}
 
-		protected override void OnDeactivate(bool close)
+		protected override async Task OnDeactivateAsync(bool close, System.Threading.CancellationToken cancellationToken)
 		{
-			base.OnDeactivate(close);
+			await base.OnDeactivateAsync(close, cancellationToken);
 
 			Model.SubModels().ForEach(x => x.IsConnectedSetting.PropertyChanged -= IsConnectedSetting_PropertyChanged);
 		}
@@ -49,7 +48,7 @@ namespace SignalStudio.Hardware
 		void IsConnectedSetting_PropertyChanged(object sender, PropertyChangedEventArgs e)
 		{
 			connected = Model.SubModels().All(x => x.IsConnected);
-			Execute.OnUIThreadAsync(go);
+			Execute.OnUIThreadAsync(() => { go(); return Task.CompletedTask; });
 		}
 		
 		public bool IsConnecting

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Linq.Expressions;
 using Caliburn.Micro;
 using SignalStudio.Controls;
-using SignalStudio.Framework.Execution;
 using SignalStudio.Framework.Results;
 using System.Windows;
 using System.Diagnostics;
@@ -129,7 +128,7 @@ namespace SignalStudio.Hardware.Calibration
 
         public void OK()
         {
-            this.TryClose();
+            this.TryCloseAsync();
         }
     }
 }

@@ -82,7 +82,7 @@ namespace SignalStudio.Hardware.Capture
 			var vw = new ProgressViewModel
 			{
 				DisplayName = "Capture",
-				Action = x => (data = ((CaptureModel)Model).Capture()),
+				Action = x => data = ((CaptureModel)Model).Capture(),
 				CancelAction = x => { },
 				CancelVisible = false
 			};
