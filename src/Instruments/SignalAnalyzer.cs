@@ -66,8 +66,6 @@ namespace SignalStudio
             return ((int)QueryNumber(":STATus:OPERation:CONDition?") & 32) != 0;
         }
 
-        public void UpdateModelToInstrument(SignalAnalyzerModel model) => throw new NotImplementedException();
-
         /// <summary>
         /// Switches to the IQ analyzer's waveform measurement with binary float data.
         /// </summary>

@@ -126,8 +126,6 @@ namespace SignalStudio
             Send(string.Format(CultureInfo.InvariantCulture, ":RADio:ARB:MARKer:SET \"{0}\",{1},{2},{3},0", fileName, marker, start, start + count - 1));
         }
 
-        public void UpdateModelToInstrument(SignalGeneratorModel model) => throw new System.NotImplementedException();
-
         public void DoPowerSearchOnce()
         {
             Send(":POWer:ALC:SEARch ONCE");
