@@ -18,6 +18,7 @@ namespace SignalStudio
         private TcpClient client;
         private Stream stream;
         private int timeoutInMS = 10000;
+        private string address;
 
         public Instrument()
         {
@@ -32,9 +33,23 @@ namespace SignalStudio
         }
 
         /// <summary>
-        /// Changing it takes effect when the session next opens.
+        /// Changing it closes an open session; the next command opens one at the new address.
         /// </summary>
-        public string Address { get; set; }
+        public string Address
+        {
+            get
+            {
+                return address;
+            }
+            set
+            {
+                if (value != address)
+                {
+                    Close();
+                    address = value;
+                }
+            }
+        }
 
         /// <summary>
         /// What *IDN? and *OPT? told at the last UpdateConnection.

@@ -15,11 +15,11 @@ namespace Instruments
     /// the playing waveform's marker bits. With ALC off the level is right only while power search
     /// is on or after a search (ONCE) since the level, frequency or waveform last changed; else it
     /// runs UnlevelledError dB off. The ARB sample clock is licensed up to 100 MHz, up to 200 MHz
-    /// with option 655 or 657; beyond that the ARB does not start (error +703).
+    /// with option 655 or 657; beyond that the ARB stops or does not start (error +703).
     /// </summary>
     public class SignalGeneratorDevice : ScpiDevice
     {
-        public const double UnlevelledError = -2;
+        private const double UnlevelledError = -2;
 
         private static readonly string[] Units = { "SWFM1", "WFM1", "NVWFM" };
 
@@ -37,7 +37,7 @@ namespace Instruments
             Switch(":OUTPut[:STATe]", () => rfOn, v => rfOn = v);
             Switch("[:SOURce]:RADio:ARB[:STATe]", () => arbOn, v => Arb(v));
             Switch("[:SOURce]:RADio:CUSTom[:STATe]", () => customOn, v => { customOn = v; arbOn &= !v; });
-            Number("[:SOURce]:RADio:ARB:SCLock:RATE", () => sampleClock, v => sampleClock = v);
+            Number("[:SOURce]:RADio:ARB:SCLock:RATE", () => sampleClock, Clock);
             Text("[:SOURce]:RADio:ARB:WAVeform", () => "\"" + selected + "\"", v => Select(v));
             Text("[:SOURce]:RADio:ARB:MDEStination:ALCHold", () => alcHold, v => alcHold = Choose(v, "NONE", "M1", "M2", "M3", "M4"));
             Text("[:SOURce]:RADio:ARB:MDEStination:PULSe", () => pulse, v => pulse = Choose(v, "NONE", "M1", "M2", "M3", "M4"));
@@ -128,7 +128,7 @@ namespace Instruments
             searched = false;
             if (file.SampleRate > 0)
             {
-                sampleClock = file.SampleRate;
+                Clock(file.SampleRate);
             }
         }
 
@@ -142,15 +142,26 @@ namespace Instruments
             if (on)
             {
                 File(selected, true);
-                double licensed = Options.Split(',').Any(x => x == "655" || x == "657") ? 200e6 : 100e6;
-                if (sampleClock > licensed)
-                {
-                    throw new ScpiException(703, "License required;sample clock above " + Format(licensed));
-                }
+                arbOn = true;
+                Clock(sampleClock);
             }
 
             arbOn = on;
             customOn &= !on;
+        }
+
+        /// <summary>
+        /// Sets the ARB sample clock; a running ARB stops when the clock is beyond the licence.
+        /// </summary>
+        private void Clock(double rate)
+        {
+            sampleClock = rate;
+            double licensed = Options.Split(',').Any(x => x == "655" || x == "657") ? 200e6 : 100e6;
+            if (arbOn && rate > licensed)
+            {
+                arbOn = false;
+                throw new ScpiException(703, "License required;sample clock above " + Format(licensed));
+            }
         }
 
         /// <summary>
