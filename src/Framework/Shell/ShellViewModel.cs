@@ -306,9 +306,9 @@ namespace SignalStudio.Framework.Shell
 			}
 		}
 		
-		protected override void OnInitialize()
+		protected override async Task OnInitializeAsync(System.Threading.CancellationToken cancellationToken)
 		{
-			base.OnInitialize();
+			await base.OnInitializeAsync(cancellationToken);
 			
 			// Start subscribes event handlers, so it must run only once; OnInitialize gives that.
 			Start();
@@ -320,9 +320,9 @@ namespace SignalStudio.Framework.Shell
 			base.OnViewLoaded(view);
 		}
 		
-		protected override void OnActivate()
+		protected override async Task OnActivateAsync(System.Threading.CancellationToken cancellationToken)
 		{
-			base.OnActivate();
+			await base.OnActivateAsync(cancellationToken);
 		}
 		
 		private IWorkspace GetHomeScreen()
@@ -414,10 +414,10 @@ namespace SignalStudio.Framework.Shell
 		
 		public void Exit()
 		{
-			TryClose();
+			TryCloseAsync();
 		}
 		
-		protected override void OnDeactivate(bool close)
+		protected override async Task OnDeactivateAsync(bool close, System.Threading.CancellationToken cancellationToken)
 		{
 			// On close, the MATLAB working directory is copied into every application's local
 			// settings.
@@ -447,7 +447,7 @@ namespace SignalStudio.Framework.Shell
 				}
 			}
 			
-			base.OnDeactivate(close);
+			await base.OnDeactivateAsync(close, cancellationToken);
 		}
 		
 		void NavigateToWorkspace(IWorkspace workspace)
@@ -469,7 +469,7 @@ namespace SignalStudio.Framework.Shell
 			// be called on a thread that has a synchronization context, or
 			// FromCurrentSynchronizationContext throws.
 			Task.Factory.StartNew(
-			                      () => ActivateItem(workspace.Content),
+			                      () => ActivateItemAsync(workspace.Content),
 			                      System.Threading.CancellationToken.None,
 			                      TaskCreationOptions.None,
 			                      TaskScheduler.FromCurrentSynchronizationContext()
