@@ -66,8 +66,6 @@ namespace SignalStudio
             return ((int)QueryNumber(":STATus:OPERation:CONDition?") & 32) != 0;
         }
 
-        public void UpdateModelToInstrument(SignalAnalyzerModel model) => throw new NotImplementedException();
-
         /// <summary>
         /// Switches to the IQ analyzer's waveform measurement with binary float data.
         /// </summary>
@@ -76,6 +74,35 @@ namespace SignalStudio
             Send(":INSTrument:SELect BASIC");
             Send(":CONFigure:WAVeform");
             Send(":FORMat:DATA REAL,32");
+        }
+
+        /// <summary>
+        /// Tunes the IQ capture and sets its trigger: delay in seconds, level in volts (external
+        /// triggers only).
+        /// </summary>
+        public void ConfigureCapture(double frequency, SATriggerSource triggerSource, double triggerDelay, double triggerLevel)
+        {
+            SendNumber(":FREQuency:CENTer", frequency);
+            TriggerSource = triggerSource;
+            SendNumber(":TRIGger:" + triggerSource + ":DELay", triggerDelay);
+            if (triggerSource != SATriggerSource.Immediate)
+            {
+                SendNumber(":TRIGger:" + triggerSource + ":LEVel", triggerLevel);
+            }
+        }
+
+        /// <summary>
+        /// Sends the model's frequency, trigger and sample rate, and its range when that is set by
+        /// hand.
+        /// </summary>
+        public void UpdateModelToInstrument(SignalAnalyzerModel model)
+        {
+            ConfigureCapture(model.Frequency, model.TriggerSource, model.TriggerDelay, model.TriggerLevel);
+            SendNumber(":WAVeform:SRATe", model.SampleRate);
+            if (model.RefPowerMode == AutoManual.Manual)
+            {
+                AdjustRange(model.RefPower);
+            }
         }
 
         /// <summary>
