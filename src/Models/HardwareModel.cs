@@ -40,9 +40,18 @@ namespace SignalStudio
 
         public abstract object CreateViewModel();
 
+        /// <summary>
+        /// Called once connected: the local settings remember the addresses of this model's
+        /// instruments, and the program starts with them next time.
+        /// </summary>
         public void UpdateLocalSettings()
         {
-            throw new NotImplementedException();
+            var localSettings = Get<LocalSettings>();
+            if (localSettings != null)
+            {
+                localSettings.StoreAddresses(this);
+                localSettings.Save();
+            }
         }
 
         protected virtual void InitializeEngines()

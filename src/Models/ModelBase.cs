@@ -132,12 +132,13 @@ namespace SignalStudio
         protected virtual bool CouplesSubModels => false;
 
         /// <summary>
-        /// Groups setting changes: Couple runs for them when the last edit is disposed.
+        /// Groups setting changes: Couple runs for them when the last edit is disposed. While it
+        /// is open, the application the model belongs to is Running.
         /// </summary>
         public IDisposable BeginEdit()
         {
             editDepth++;
-            return new Edit(this);
+            return new Edit(this, Ancestor<ApplicationBase>()?.BeginWork());
         }
 
         public void ResetSettings()
@@ -267,10 +268,12 @@ namespace SignalStudio
         private class Edit : IDisposable
         {
             private ModelBase model;
+            private readonly IDisposable work;
 
-            public Edit(ModelBase model)
+            public Edit(ModelBase model, IDisposable work)
             {
                 this.model = model;
+                this.work = work;
             }
 
             public void Dispose()
@@ -282,6 +285,7 @@ namespace SignalStudio
 
                 var m = model;
                 model = null;
+                work?.Dispose();
                 if (--m.editDepth == 0)
                 {
                     var changes = m.pendingChanges.ToArray();

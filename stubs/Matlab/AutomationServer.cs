@@ -6,10 +6,12 @@
 //   [target =] name[;]           a variable's value, or a call of who or pwd
 //   [target =] name(variable)[;] a call of size, class or isreal
 //   clear [name ...]             removes the named variables, or all of them
+//   cd('folder')[;]              changes the folder pwd tells, when it exists
 // Without a target a call's value goes to ans; without ';' the value is displayed as MATLAB does.
 // Anything else answers with MATLAB-like error text ("??? Undefined function or variable 'x'.").
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Text.RegularExpressions;
@@ -25,6 +27,8 @@ namespace MatlabStandIn
 
         private static readonly Regex ClearStatement = new Regex(@"^\s*clear((?:\s+[A-Za-z]\w*)*)\s*;?\s*$");
 
+        private static readonly Regex CdStatement = new Regex(@"^\s*cd\s*\(\s*'(?<folder>(?:[^']|'')*)'\s*\)\s*;?\s*$");
+
         private readonly Dictionary<string, SortedDictionary<string, Variable>> workspaces = new Dictionary<string, SortedDictionary<string, Variable>>();
 
         /// <summary>
@@ -32,9 +36,10 @@ namespace MatlabStandIn
         /// </summary>
         private readonly Dictionary<string, Tuple<int, Func<Variable[], Variable>>> functions;
 
+        private string folder = Environment.CurrentDirectory;
+
         public AutomationServer()
         {
-            var folder = Environment.CurrentDirectory;
             functions = new Dictionary<string, Tuple<int, Func<Variable[], Variable>>>
             {
                 ["size"] = Tuple.Create(1, (Func<Variable[], Variable>)(a => new Variable(new double[,] { { a[0].Rows, a[0].Columns } }))),
@@ -161,6 +166,18 @@ namespace MatlabStandIn
         private string Run(string command)
         {
             var space = Space(BaseWorkspace);
+            var cd = CdStatement.Match(command);
+            if (cd.Success)
+            {
+                var next = cd.Groups["folder"].Value.Replace("''", "'");
+                if (!Directory.Exists(Path.Combine(folder, next)))
+                {
+                    throw Failure("Error using cd\nCannot CD to " + next + " (Name is nonexistent or not a directory).");
+                }
+                folder = Path.GetFullPath(Path.Combine(folder, next));
+                return string.Empty;
+            }
+
             var clear = ClearStatement.Match(command);
             if (clear.Success)
             {
