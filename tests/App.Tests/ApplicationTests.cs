@@ -23,6 +23,14 @@ namespace App.Tests
         /// </summary>
         public static ApplicationManager Compose()
         {
+            return Container().GetExportedValue<IApplicationProvider>().ApplicationManager;
+        }
+
+        /// <summary>
+        /// The container that composes the program's parts, as Compose uses it.
+        /// </summary>
+        public static CompositionContainer Container()
+        {
             Type[] types;
             try
             {
@@ -33,8 +41,7 @@ namespace App.Tests
                 types = ex.Types.Where(x => x != null).ToArray();
             }
 
-            var container = new CompositionContainer(new TypeCatalog(types.Where(Reflects)));
-            return container.GetExportedValue<IApplicationProvider>().ApplicationManager;
+            return new CompositionContainer(new TypeCatalog(types.Where(Reflects)));
         }
 
         private static bool Reflects(Type type)

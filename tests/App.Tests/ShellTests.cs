@@ -1,10 +1,10 @@
 using System;
-using System.ComponentModel.Composition;
 using System.ComponentModel.Composition.Hosting;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Reflection.Emit;
+using Caliburn.Micro;
 using SignalStudio;
 using SignalStudio.Framework.MainMenu;
 using SignalStudio.Framework.MainMenu.Models;
@@ -22,6 +22,35 @@ namespace App.Tests
     /// </summary>
     public class ShellTests
     {
+        /// <summary>
+        /// The shell over the program's exports, with the given workspaces first. MEF under Mono
+        /// cannot read ShellViewModel itself (its drag and drop methods name WPF types), so its
+        /// importing constructor is handed the exports as MEF would.
+        /// </summary>
+        private static ShellViewModel ComposeShell(CompositionContainer container, params IWorkspace[] workspaces)
+        {
+            return new ShellViewModel(
+                workspaces.Concat(container.GetExportedValues<IWorkspace>()),
+                container.GetExportedValue<IApplicationProvider>(),
+                container.GetExportedValue<IMenu>(),
+                container.GetExportedValue<IToolBars>(),
+                container.GetExportedValue<IUpperInfo>());
+        }
+
+        /// <summary>
+        /// A workspace without content, shown first, that counts its resets.
+        /// </summary>
+        private class Workspace : IWorkspace
+        {
+            public string DisplayName { get; set; } = "Counting";
+            public bool IsDefault => true;
+            public int Sequence => 0;
+            public IScreen Content => null;
+            public ApplicationBase Application { get; set; }
+            public int Resets { get; private set; }
+            public void Reset() => Resets++;
+        }
+
         [Theory]
         [InlineData(false)]
         [InlineData(true)]
@@ -44,7 +73,7 @@ namespace App.Tests
             File.Delete(fileName);
             Assert.Equal(append, lines.Contains("earlier run"));
             Assert.Equal(new[] { "Info: capture 1 done", "Warning: no {file}", "Error: lost" },
-                lines.Where(x => x != "earlier run").Select(x => x.Substring(x.IndexOf(' ', 11) + 1)));
+                lines.Where(x => x != "earlier run").Select(x => x.Substring("yyyy-MM-dd HH:mm:ss ".Length)));
         }
 
         [Fact]
@@ -84,6 +113,68 @@ namespace App.Tests
             Assert.Contains("Usage: Usage.exe /help /startserver /id /load /logfile /dump", lines);
             var switches = new[] { "/help", "Get help", "/startserver", "Start server", "/id", "ID", "/load", "Load", "/logfile", "LogFile", "/dump", "Dump" };
             Assert.Equal(switches, lines.SkipWhile(x => x != "/help").Take(12).Select(x => x.Trim()));
+        }
+
+        [Fact]
+        public void ShellFillsTheMenuAndPutsTheFileToolBarFirst()
+        {
+            var container = ApplicationTests.Container();
+            var shell = ComposeShell(container);
+
+            var menu = shell.MainMenu;
+            Assert.Same(container.GetExportedValue<IMenu>(), menu);
+            Func<string, string[]> children = name => menu.First(x => x.Name == name).Children.Select(x => x.Name).ToArray();
+            Assert.Equal(new[] { "New", "Open Settings File", "Save Settings File", "Exit" }, children("File"));
+            Assert.Equal(new[] { "Contents", "Search", null, "API Reference", null, "Software License Terms", null, "Signal Studio Website", null, "About" }, children("Help"));
+            Assert.Empty(children("Tools"));
+
+            var workspaces = container.GetExportedValues<IWorkspace>().Select(x => x.DisplayName);
+            var system = (MenuItem)menu.First(x => x.Name == "System");
+            Assert.Equal(workspaces, children("System"));
+            Assert.All(system.Children.Cast<MenuItem>(), x => Assert.True(x.IsCheckable));
+            Assert.Equal(workspaces.Count() > 1, system.IsActive);
+
+            var fileToolBar = shell.ToolBars.Items.First().Cast<ToolBarItem>().ToList();
+            Assert.Equal(new[] { "New", "Open", "Save" }, fileToolBar.Select(x => x.Name));
+            Assert.Equal(new[] { "New", "Open Settings File", "Save Settings File" }, fileToolBar.Select(x => x.ToolTip));
+        }
+
+        [Fact]
+        public void StartChecksTheCurrentWorkspaceAndBusyDisablesNewOpenAndSave()
+        {
+            var home = new Workspace();
+            var shell = ComposeShell(ApplicationTests.Container(), home);
+            home.Application = shell.ApplicationManager.SelectedApplication;
+            Func<string[]> disabled = () => shell.MainMenu.All.OfType<StandardMenuItem>().Where(x => !x.IsEnabled).Select(x => x.Name)
+                .Concat(shell.ToolBars.All.OfType<StandardToolBarItem>().Where(x => !x.IsEnabled).Select(x => x.Name)).ToArray();
+
+            shell.Start();
+            Assert.True(shell.MainMenu.All.Single(x => x.Name == "Counting").IsChecked);
+
+            using (home.Application.PlaybackManager.SelectedItem.BeginEdit())
+            {
+                Assert.Equal(new[] { "New", "Open Settings File", "Save Settings File", "New", "Open", "Save" }, disabled());
+                Assert.Equal(ApplicationState.Running, shell.ApplicationState);
+            }
+
+            Assert.Empty(disabled());
+        }
+
+        [Fact]
+        public void NewResetsTheApplicationsAndEveryWorkspace()
+        {
+            var home = new Workspace();
+            var shell = ComposeShell(ApplicationTests.Container(), home);
+            var application = shell.ApplicationManager.SelectedApplication;
+            var playback = (PlaybackModel)application.PlaybackManager.SelectedItem;
+            playback.Frequency = 2.5e9;
+            application.EnvelopePlaybackManager.Select("Signal Generator");
+
+            shell.New();
+
+            Assert.Equal(1e9, playback.Frequency);
+            Assert.Equal("Arbitrary Waveform Generator", application.EnvelopePlaybackManager.SelectedItem.DisplayName);
+            Assert.Equal(1, home.Resets);
         }
     }
 }
