@@ -18,6 +18,7 @@ namespace SignalStudio
         private TcpClient client;
         private Stream stream;
         private int timeoutInMS = 10000;
+        private bool unconfirmed;
         private string address;
 
         public Instrument()
@@ -186,17 +187,38 @@ namespace SignalStudio
             return errors.ToString();
         }
 
+        /// <summary>
+        /// Closes the session; commands sent since the last reply are completed first (*OPC?), so
+        /// that a session opened next finds them done.
+        /// </summary>
         public void Close()
         {
-            stream?.Dispose();
-            client?.Close();
-            stream = null;
-            client = null;
+            if (unconfirmed && stream != null)
+            {
+                try
+                {
+                    Query("*OPC?");
+                }
+                catch (InvalidInstrumentException)
+                {
+                }
+            }
+
+            Drop();
         }
 
         public void Dispose()
         {
             Close();
+        }
+
+        private void Drop()
+        {
+            stream?.Dispose();
+            client?.Close();
+            stream = null;
+            client = null;
+            unconfirmed = false;
         }
 
         /// <summary>
@@ -233,10 +255,11 @@ namespace SignalStudio
             try
             {
                 Open().Write(bytes, 0, bytes.Length);
+                unconfirmed = true;
             }
             catch (IOException ex)
             {
-                Close();
+                Drop();
                 throw new InvalidInstrumentException(string.Format("Sending to {0} failed: {1}", Address, ex.Message));
             }
         }
@@ -264,7 +287,7 @@ namespace SignalStudio
             }
             catch (SocketException ex)
             {
-                Close();
+                Drop();
                 throw new InvalidInstrumentException(string.Format("Cannot connect to {0}: {1}", Address, ex.Message));
             }
 
@@ -286,7 +309,7 @@ namespace SignalStudio
             }
             catch (IOException ex)
             {
-                Close();
+                Drop();
                 throw new InvalidInstrumentException(string.Format("No reply from {0} to {1} within {2} ms ({3}).", Address, command, TimeoutInMS, ex.Message));
             }
         }
@@ -308,7 +331,7 @@ namespace SignalStudio
 
             if (done < count)
             {
-                Close();
+                Drop();
                 throw new InvalidInstrumentException(string.Format("The block from {0} for {1} ended after {2} of {3} bytes.", Address, command, done, count));
             }
 
@@ -323,6 +346,7 @@ namespace SignalStudio
                 line.Append((char)b);
             }
 
+            unconfirmed = false;
             return line.ToString().TrimEnd('\r');
         }
     }
