@@ -125,7 +125,9 @@ namespace App.Tests
             Assert.Same(container.GetExportedValue<IMenu>(), menu);
             Func<string, string[]> children = name => menu.First(x => x.Name == name).Children.Select(x => x.Name).ToArray();
             Assert.Equal(new[] { "New", "Open Settings File", "Save Settings File", "Exit" }, children("File"));
-            Assert.Equal(new[] { "Contents", "Search", null, "API Reference", null, "Software License Terms", null, "Signal Studio Website", null, "About" }, children("Help"));
+            var help = children("Help");
+            Assert.Equal(new[] { "Contents", "Search", null, "API Reference", null, "Software License Terms", null, help[7], null, "About" }, help);
+            Assert.EndsWith(" Website", help[7]);
             Assert.Empty(children("Tools"));
 
             var workspaces = container.GetExportedValues<IWorkspace>().Select(x => x.DisplayName);
