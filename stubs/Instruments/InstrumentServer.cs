@@ -13,15 +13,12 @@ namespace Instruments
 {
     /// <summary>
     /// Serves instruments over TCP on 127.0.0.1, one port each, any number of sessions each.
-    /// Messages to one instrument are carried out one at a time, and in the order they were
-    /// sent: a session waits until those opened before it have carried out what they received,
-    /// as commands sent just before their session closed.
+    /// Messages to one instrument are carried out one at a time.
     /// </summary>
     public sealed class InstrumentServer : IDisposable
     {
         private readonly List<TcpListener> listeners = new List<TcpListener>();
         private readonly List<TcpClient> clients = new List<TcpClient>();
-        private readonly List<Session> sessions = new List<Session>();
 
         /// <summary>
         /// Starts serving the instrument on the port (0 takes a free one); returns the address the
@@ -75,31 +72,19 @@ namespace Instruments
                     clients.Add(client);
                 }
 
-                // Sessions are listed in the order they were accepted, before any is served.
-                var session = new Session(client, device);
-                List<Session> older;
-                lock (sessions)
-                {
-                    older = sessions.FindAll(x => x.Device == device);
-                    sessions.Add(session);
-                }
-
-                new Thread(() => Serve(session, older)) { IsBackground = true }.Start();
+                new Thread(() => Serve(client, device)) { IsBackground = true }.Start();
             }
         }
 
-        private void Serve(Session session, List<Session> older)
+        private void Serve(TcpClient client, ScpiDevice device)
         {
-            var client = session.Client;
-            var device = session.Device;
             try
             {
-                var stream = new BufferedStream(session);
+                var stream = new BufferedStream(client.GetStream());
                 string text;
                 byte[] block;
                 while (ReadMessage(stream, out text, out block))
                 {
-                    SpinWait.SpinUntil(() => older.TrueForAll(x => x.Idle), 1000);
                     byte[] reply;
                     lock (device)
                     {
@@ -124,12 +109,6 @@ namespace Instruments
                     clients.Remove(client);
                 }
 
-                lock (sessions)
-                {
-                    sessions.Remove(session);
-                }
-
-                session.Ended = true;
                 client.Close();
             }
         }
@@ -184,79 +163,6 @@ namespace Instruments
             }
 
             return data;
-        }
-    
-        /// <summary>
-        /// The network side of a session: Idle while it waits for bytes that have not come, or
-        /// once it has ended.
-        /// </summary>
-        private sealed class Session : Stream
-        {
-            private readonly Stream stream;
-            private volatile bool reading;
-
-            public Session(TcpClient client, ScpiDevice device)
-            {
-                Client = client;
-                stream = client.GetStream();
-                Device = device;
-            }
-
-            public TcpClient Client { get; private set; }
-
-            public ScpiDevice Device { get; private set; }
-
-            public volatile bool Ended;
-
-            public bool Idle
-            {
-                get
-                {
-                    try
-                    {
-                        return Ended || reading && Client.Available == 0;
-                    }
-                    catch (ObjectDisposedException)
-                    {
-                        return true;
-                    }
-                }
-            }
-
-            public override bool CanRead => true;
-
-            public override bool CanSeek => false;
-
-            public override bool CanWrite => true;
-
-            public override long Length => throw new NotSupportedException();
-
-            public override long Position
-            {
-                get { throw new NotSupportedException(); }
-                set { throw new NotSupportedException(); }
-            }
-
-            public override int Read(byte[] buffer, int offset, int count)
-            {
-                reading = true;
-                try
-                {
-                    return stream.Read(buffer, offset, count);
-                }
-                finally
-                {
-                    reading = false;
-                }
-            }
-
-            public override void Write(byte[] buffer, int offset, int count) => stream.Write(buffer, offset, count);
-
-            public override void Flush() => stream.Flush();
-
-            public override long Seek(long offset, SeekOrigin origin) => throw new NotSupportedException();
-
-            public override void SetLength(long value) => throw new NotSupportedException();
         }
     }
 }
