@@ -128,7 +128,7 @@ namespace App.Tests
             var help = children("Help");
             Assert.Equal(new[] { "Contents", "Search", null, "API Reference", null, "Software License Terms", null, help[7], null, "About" }, help);
             Assert.EndsWith(" Website", help[7]);
-            Assert.Empty(children("Tools"));
+            Assert.Equal(new[] { "Start MATLAB", "Calibration" }, children("Tools"));
 
             var workspaces = container.GetExportedValues<IWorkspace>().Select(x => x.DisplayName);
             var system = (MenuItem)menu.First(x => x.Name == "System");
