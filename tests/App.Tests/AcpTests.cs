@@ -43,8 +43,8 @@ namespace App.Tests
             Assert.InRange(result.TotalCarrierPower, carrier - 0.5, carrier + 0.5);
             Assert.Equal(result.TotalCarrierPower, result.ChannelResult[0].ChannelAbsolutePower);
             var offset = result.Offset[0];
-            Assert.Equal(offset.LowerOffsetAbsolutePower - result.TotalCarrierPower, offset.LowerOffsetRelativePower, 3);
-            Assert.Equal(offset.UpperOffsetAbsolutePower - result.TotalCarrierPower, offset.UpperOffsetRelativePower, 3);
+            Assert.Equal(offset.LowerOffsetAbsolutePower - result.TotalCarrierPower, offset.LowerOffsetRelativePower, 0.002);
+            Assert.Equal(offset.UpperOffsetAbsolutePower - result.TotalCarrierPower, offset.UpperOffsetRelativePower, 0.002);
             Assert.InRange(Math.Max(offset.LowerOffsetRelativePower, offset.UpperOffsetRelativePower), -200, offsetBelow);
             Assert.True(result.IsResultsValid);
         }

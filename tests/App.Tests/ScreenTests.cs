@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using Caliburn.Micro;
@@ -119,6 +120,9 @@ namespace App.Tests
             var model = (SGPlaybackModel)ApplicationTests.Compose().SelectedApplication.PlaybackManager.SelectedItem;
             var parts = f.SG.Split(new[] { "::" }, StringSplitOptions.None);
             model.SignalGeneratorModel.Address = reachable ? f.SG : string.Join("::", parts[0], parts[1], 0, parts[3]);
+            // A connect saves the addresses in the local settings: a temporary file, not the user's.
+            var localSettings = model.Get<LocalSettings>();
+            localSettings.FileName = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xml");
             var vm = new PlaybackViewModel(model);
             var context = SynchronizationContext.Current;
             SynchronizationContext.SetSynchronizationContext(new SynchronizationContext());
@@ -132,6 +136,7 @@ namespace App.Tests
             finally
             {
                 SynchronizationContext.SetSynchronizationContext(context);
+                File.Delete(localSettings.FileName);
             }
 
             Assert.Equal(reachable, model.IsConnected);
