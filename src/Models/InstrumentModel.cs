@@ -5,7 +5,7 @@ namespace SignalStudio
     /// </summary>
     public class InstrumentModel : ModelBase
     {
-        public Setting<string> AddressSetting = new Setting<string> { Name = "Address", DisplayName = "Address" }.Init(string.Empty);
+        public Setting<string> AddressSetting = NewSetting("Address", string.Empty);
 
         /// <summary>
         /// Not shown in the settings grid; its PropertyChanged tells views about connection
