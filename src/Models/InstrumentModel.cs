@@ -39,6 +39,9 @@ namespace SignalStudio
                 driver.Address = Address;
             }
 
+            // The driver tells the application's log why it cannot connect.
+            driver.Log = Ancestor<ApplicationBase>()?.Log ?? driver.Log;
+
             var resource = (Driver ?? driver).HardwareResource;
             resource.UpdateConnection(driver);
             IsConnected = resource.Connected;

@@ -109,6 +109,11 @@ namespace App.Tests
                 Directory.Delete(dir, true);
             }
 
+            // The build date is the build's own time, as a non-deterministic build stamps it.
+            var buildDate = new BuildDate(typeof(CommandLine).Assembly.Location);
+            Assert.InRange(buildDate.Value, File.GetLastWriteTimeUtc(typeof(CommandLine).Assembly.Location).AddDays(-1), DateTime.UtcNow);
+            Assert.Contains(" - " + buildDate.MonthAndYear, usage);
+
             var lines = usage.Split(new[] { Environment.NewLine }, StringSplitOptions.None);
             Assert.Contains("Usage: Usage.exe /help /startserver /id /load /logfile /dump", lines);
             var switches = new[] { "/help", "Get help", "/startserver", "Start server", "/id", "ID", "/load", "Load", "/logfile", "LogFile", "/dump", "Dump" };
