@@ -16,6 +16,7 @@ namespace SignalStudio.Engine
 
         double[] m_DataInI;
         double[] m_DataInQ;
+        byte[] m_RfBlanking;
 
         double[] m_DataOutI;
         double[] m_DataOutQ;
@@ -75,6 +76,10 @@ namespace SignalStudio.Engine
             {
                 m_DataInQ = new double[m_FrameLength];
             }
+            if (rfblanking != null && (m_RfBlanking == null || m_RfBlanking.Length != m_FrameLength))
+            {
+                m_RfBlanking = new byte[m_FrameLength];
+            }
 
             if (m_DataOutI == null || m_DataOutI.Length != m_FrameLength)
             {
@@ -107,12 +112,16 @@ namespace SignalStudio.Engine
                     // 0..49.
                     m_DataInI[j] = inputV[(ptr + j) % length].Real;
                     m_DataInQ[j] = inputV[(ptr + j) % length].Imaginary;
+                    if (rfblanking != null)
+                    {
+                        m_RfBlanking[j] = rfblanking[(ptr + j) % length];
+                    }
                 }
 
                 PeakWindowingCore.CFR_SAS(out errMsg,
                     m_DataOutI, m_DataOutQ,
                     m_DataInI, m_DataInQ,
-                    rfblanking,
+                    rfblanking == null ? null : m_RfBlanking,
                     m_FrameLength,
                     m_TargetPAPR,
                     m_Beta,

@@ -62,6 +62,28 @@ namespace App.Tests
         }
 
         [Fact]
+        public void PeakWindowingCfrInFramesReadsEachFramesOwnMarkers()
+        {
+            // The marked burst lies in the second half: frames of 2048 must reach the target as
+            // one frame does.
+            var iq = Noise(8192, 5);
+            var markers = new byte[8192];
+            for (int i = 0; i < 4096; i++)
+            {
+                iq[i] = new Complex(0, 0);
+                markers[i + 4096] = 1;
+            }
+
+            var cfr = new PeakWindowingCfr(7.0, 5, 21, 10, frameLength: 2048)
+            {
+                Input = new SmallWaveform64(iq, markers) { MarkerRoutingPulse = MarkerRouting.Marker1 }
+            };
+            cfr.Run();
+
+            Assert.InRange(cfr.PaprAfterCFR, 6.5, 7.5);
+        }
+
+        [Fact]
         public void AmplitudeCompensationAppliesTheComplexGainToTheReference()
         {
             // sig = ref·(1.5 - 2j): the compensated reference becomes sig.
