@@ -83,7 +83,7 @@ namespace App.Tests
             f.Generator.Options = options;
             try
             {
-                var model = Model(out var log);
+                var model = Model(out _);
                 using (var connection = model.Build())
                 {
                     Assert.Equal(accepted, Record.Exception(() => model.Connect(connection)) == null);
@@ -94,11 +94,6 @@ namespace App.Tests
 
                 Assert.Equal(accepted, Record.Exception(() => model.Connect()) == null);
                 Assert.Equal(options, model.GetExtOptions());
-
-                // A wrong address leaves it unconnected and tells the application's log why.
-                model.SignalGeneratorModel.Address = "TCPIP0::127.0.0.1::1::SOCKET";
-                Assert.False(model.Connect());
-                Assert.Contains(log.Lines, x => x.StartsWith("Warning: Cannot connect to TCPIP0::127.0.0.1::1::SOCKET", StringComparison.Ordinal));
             }
             finally
             {

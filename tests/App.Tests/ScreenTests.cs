@@ -123,6 +123,8 @@ namespace App.Tests
             // A connect saves the addresses in the local settings: a temporary file, not the user's.
             var localSettings = model.Get<LocalSettings>();
             localSettings.FileName = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xml");
+            var log = new ModelLog();
+            model.Ancestor<ApplicationBase>().Log.Register(log);
             var vm = new PlaybackViewModel(model);
             var context = SynchronizationContext.Current;
             SynchronizationContext.SetSynchronizationContext(new SynchronizationContext());
@@ -140,6 +142,8 @@ namespace App.Tests
             }
 
             Assert.Equal(reachable, model.IsConnected);
+            // The application's log tells why a connect failed.
+            Assert.Equal(!reachable, log.Lines.Any(x => x.StartsWith("Warning: Cannot connect to " + model.SignalGeneratorModel.Address, StringComparison.Ordinal)));
             vm.Connected = false;
             Assert.False(model.IsConnected);
         }
@@ -155,6 +159,34 @@ namespace App.Tests
             var message = Assert.IsAssignableFrom<IMessageBox>(Assert.Single(dialogs.Shown));
             Assert.Equal("The instrument address is emtpy.", message.Message);
             Assert.Equal(MessageBoxOptions.Ok, message.Options);
+        }
+
+        [Fact]
+        public void InteractiveIOStartsTheConfiguredToolOnTheQuotedAddress()
+        {
+            // The tool is a script that writes down the arguments it was given.
+            var model = (SGPlaybackModel)ApplicationTests.Compose().SelectedApplication.PlaybackManager.SelectedItem;
+            model.SignalGeneratorModel.Address = f.SG;
+            var dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"))).FullName;
+            var tool = Path.Combine(dir, "tool.sh");
+            var arguments = Path.Combine(dir, "arguments");
+            File.WriteAllText(tool, "#!/bin/sh\nprintf '%s\\n' \"$#\" \"$1\" > '" + arguments + "'\n");
+            System.Diagnostics.Process.Start("chmod", "+x " + tool).WaitForExit();
+            var settings = (System.Configuration.ApplicationSettingsBase)typeof(Instrument).Assembly
+                .GetType("SignalStudio.Properties.Settings").GetProperty("Default").GetValue(null);
+            var path = settings["InteractiveIOPath"];
+            settings["InteractiveIOPath"] = tool;
+            try
+            {
+                new PlaybackViewModel(model).InteractiveIO();
+                Assert.True(SpinWait.SpinUntil(() => File.Exists(arguments) && File.ReadAllLines(arguments).Length == 2, 10000));
+                Assert.Equal(new[] { "1", f.SG }, File.ReadAllLines(arguments));
+            }
+            finally
+            {
+                settings["InteractiveIOPath"] = path;
+                Directory.Delete(dir, true);
+            }
         }
 
         [Fact]
