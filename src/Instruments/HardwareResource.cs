@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using SignalStudio.Engine;
 
 namespace SignalStudio
 {
@@ -47,8 +48,8 @@ namespace SignalStudio
         /// </summary>
         public bool CheckAny(string options, bool throwIfMissing)
         {
-            var installed = Split(ExtOptions);
-            if (Split(options).Any(x => installed.Contains(x, StringComparer.OrdinalIgnoreCase)))
+            var installed = (ExtOptions ?? string.Empty).SplitByComma();
+            if ((options ?? string.Empty).SplitByComma().Any(x => installed.Contains(x, StringComparer.OrdinalIgnoreCase)))
             {
                 return true;
             }
@@ -59,11 +60,6 @@ namespace SignalStudio
             }
 
             return false;
-        }
-
-        private static string[] Split(string options)
-        {
-            return (options ?? string.Empty).Split(',').Select(x => x.Trim()).Where(x => x.Length > 0).ToArray();
         }
     }
 
