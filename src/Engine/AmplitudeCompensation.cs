@@ -82,8 +82,8 @@ namespace SignalStudio.Engine
                 throw new ArgumentNullException();
             if (refIV.Length != refQV.Length || sigIV.Length != sigQV.Length)
                 throw new ArgumentException();
-            // Returns if either component array is shared between ref and sig.
-            if (object.ReferenceEquals(refIV, sigIV) || object.ReferenceEquals(refQV, sigQV))
+            // Returns if both component arrays are shared between ref and sig.
+            if (object.ReferenceEquals(refIV, sigIV) && object.ReferenceEquals(refQV, sigQV))
                 return;
 
             var len = Math.Min(refIV.Length, sigIV.Length);

@@ -38,7 +38,8 @@ namespace SignalStudio.Engine
             for (int i = 0; i < N; i++)
                 xShift[i] *= m_Filter[i];
 
-            Complex[] xIShift = Dft.DftShift(xShift);
+            // Undoes the shift, as MATLAB's ifftshift: bin i comes back from N / 2 bins on.
+            Complex[] xIShift = xShift.Range(N / 2, N / 2 + N - 1, true);
             dft.InverseDFT(xIShift, output, N);
 
             return output;

@@ -77,7 +77,7 @@ namespace SignalStudio.Engine
                     // 1 column
                     if (segments.Length == 1)
                     {
-                        var value = double.Parse(line);
+                        var value = double.Parse(segments[0], CultureInfo.InvariantCulture);
                         if (numberOfSamples % 2 == 0)
                             sample.Real = value;
                         else
@@ -90,9 +90,9 @@ namespace SignalStudio.Engine
                     // at least 2 columns
                     else if (segments.Length >= 2)
                     {
-                        sample.Real = double.Parse(segments[0]);
+                        sample.Real = double.Parse(segments[0], CultureInfo.InvariantCulture);
                         numberOfSamples++;
-                        sample.Imaginary = double.Parse(segments[segments.Length - 1]);
+                        sample.Imaginary = double.Parse(segments[segments.Length - 1], CultureInfo.InvariantCulture);
                         numberOfSamples++;
                         yield return sample;
                     }

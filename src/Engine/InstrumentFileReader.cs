@@ -50,9 +50,9 @@ namespace SignalStudio.Engine
                     speed = 1024 * 100L; // B/s
                 }
                 // Assumes 2 bytes per point, with slower transfer on MXG-A and ESG/PSG. For
-                // 10,000,000 points there: 20,000,000 / 102,400 = 195, plus 5000 is 5195, so the
-                // 12000 floor applies.
-                sg.TimeoutInMS = Math.Max(12000, (int)(waveformPoints * 2 / speed) + 5000);
+                // 10,000,000 points there: 20,000,000 / 102,400 s = 195,312 ms, plus 5000 is
+                // 200,312 ms; the 12000 floor applies to small files.
+                sg.TimeoutInMS = Math.Max(12000, (int)(waveformPoints * 2 * 1000 / speed) + 5000);
                 var bytes = sg.QueryBlock(":MMEMory:DATA? \"SWFM1:" + filename + "\"");
                 // A file of the same name in the temp folder is replaced.
                 if (File.Exists(tempFileName))

@@ -49,22 +49,20 @@ namespace SignalStudio.Engine
 
             var result = string.Empty;
 
-            // sometimes exception is thrown in a single call, try to split by new line
+            // split by new line, so that '\r' and empty lines are dropped from a script
             var splittedCode = name.Split(new char[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
             try
             {
-                // With several lines each runs as its own command, and only the output of the last
-                // one is kept and checked.
+                // Several lines are joined by '\n' and run as one script, so a statement may span
+                // lines (a loop) and MATLAB stops at the first error, whose text ends the output
+                // that is checked below.
                 if (splittedCode.Length == 1)
                 {
                     result = this.matlab.Execute(name);
                 }
                 else
                 {
-                    foreach (var code in splittedCode)
-                    {
-                        result = this.matlab.Execute(code);
-                    }
+                    result = this.matlab.Execute(string.Join("\n", splittedCode));
                 }
             }
             catch (System.Reflection.TargetException ex)

@@ -29,7 +29,7 @@ namespace SignalStudio.Engine
 
 
             // m is passed to DGELS as the work-array length.
-            int m = nArrSize + nOrder;
+            int m = nArrSize + nOrder + 1;
             int n = nOrder + 1;
             polyCoef = new double[n];
 
@@ -175,7 +175,7 @@ namespace SignalStudio.Engine
                 throw new ArgumentNullException();
 
 
-            int m = nArrSize + nOrder;
+            int m = nArrSize + nOrder + 1;
             int n = nOrder + 1;
             polyCoef = new double[n];
 

@@ -145,6 +145,8 @@ namespace SignalStudio.Engine
 
                 if(filterOn)
                     cV3 = filtering.Run(cV2);
+                else
+                    cV3 = cV2;
 
                 // weight scales the cancellation, so 1 subtracts it in full.
                 for (int i = 0; i < iterV.Length; i++)

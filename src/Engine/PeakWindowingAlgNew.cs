@@ -127,6 +127,10 @@ namespace SignalStudio.Engine
                     m_Beta,
                     m_WindowLength,
                     m_IterationNumber);
+                if (!string.IsNullOrEmpty(errMsg))
+                {
+                    throw new ArgumentException(errMsg.TrimEnd('\n'));
+                }
        
                 for (int j = 0; j < m_FrameLength; j++)
                 {

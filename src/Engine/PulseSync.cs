@@ -93,9 +93,9 @@ namespace SignalStudio.Engine
                 return;
             }
 
-            // Pulse positions are capture indices and the end is inclusive. For example, pulse
-            // (10, 5) with offset 3 cuts samples 13 to 17.
-            int start = pulse.Item1 + offset;
+            // Pulse positions are already capture indices (FindPulses applied the offset) and the
+            // end is inclusive. For example, pulse (10, 5) cuts samples 10 to 14.
+            int start = pulse.Item1;
             int end = start + pulse.Item2 - 1;
 
             SyncedReference = WaveformSync.SyncedReference.Range(start, end, true);
@@ -138,10 +138,11 @@ namespace SignalStudio.Engine
                         end = i;
                     }
                 }
-                else
+
+                if (end >= 0)
                 {
-                    // A pulse is added on the sample after its falling edge, then both edges
-                    // reset.
+                    // A pulse is added on its falling edge, then both edges reset, so a rising
+                    // edge on the next sample starts the next pulse.
                     pulses.Add(new Tuple<int, int>(start, end - start));
 
                     start = -1;

@@ -50,7 +50,8 @@ namespace SignalStudio.Engine
 
         /// <summary>
         /// There is no coarse step here, only the fine adjustment, done on a copy so
-        /// referenceSignal stays unchanged. The transform size is signal.Length for both arrays.
+        /// referenceSignal stays unchanged. The transform size and the result's length are
+        /// numberOfSamples (signal.Length by default); a shorter array is padded with zeros.
         /// </summary>
         public static double[] Synchronize(double[] signal, double[] referenceSignal, int numberOfSamples = 0)
         {
@@ -64,16 +65,16 @@ namespace SignalStudio.Engine
                 throw new ArgumentNullException("referenceSignal");
             }
 
-            double[] synced = new double[referenceSignal.Length];
-
-            Array.Copy(referenceSignal, synced, referenceSignal.Length);
-
             if (numberOfSamples <= 0)
             {
                 numberOfSamples = signal.Length;
             }
 
-            DelayAdjust(signal.Length, signal, synced);
+            double[] synced = new double[numberOfSamples];
+
+            Array.Copy(referenceSignal, synced, Math.Min(referenceSignal.Length, numberOfSamples));
+
+            DelayAdjust(numberOfSamples, signal, synced);
 
             return synced;
         }

@@ -9,6 +9,8 @@
 //   cd('folder')[;]              changes the folder pwd tells, when it exists
 // Without a target a call's value goes to ans; without ';' the value is displayed as MATLAB does.
 // Anything else answers with MATLAB-like error text ("??? Undefined function or variable 'x'.").
+// A script of several lines runs line by line: the outputs follow one another, and the first
+// error ends the script.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -57,13 +59,18 @@ namespace MatlabStandIn
 
         public string Execute(string Name)
         {
+            var output = string.Empty;
             try
             {
-                return Run(Name);
+                foreach (var line in Name.Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries))
+                {
+                    output += Run(line);
+                }
+                return output;
             }
             catch (COMException ex)
             {
-                return "??? " + ex.Message + "\n";
+                return output + "??? " + ex.Message + "\n";
             }
         }
 

@@ -60,13 +60,16 @@ namespace App.Tests
             Assert.Same(input, disabled.Output);
         }
 
-        [Fact]
-        public void FrequencyFilteringKeepsTheMaskedBandAtMeanGainOne()
+        [Theory]
+        [InlineData(64)]
+        [InlineData(65)]
+        public void FrequencyFilteringKeepsTheMaskedBandAtMeanGainOne(int n)
         {
-            var inBand = Tone(64, 2);
-            var outOfBand = Tone(64, 20);
+            var inBand = Tone(n, 2);
+            var outOfBand = Tone(n, 20);
             var input = inBand.Select((s, i) => new Complex(s.Real + outOfBand[i].Real, s.Imaginary + outOfBand[i].Imaginary)).ToArray();
-            // Bins -7..+5 around the centre pass; 13 of 64 bins are scaled to a mean gain of 1.
+            // Bins -7..+5 (n 64) or -6..+6 (n 65) around the centre pass; 13 of n bins are scaled
+            // to a mean gain of 1.
             var mask = new List<FrequencyFilterPoint>
             {
                 new FrequencyFilterPoint(-0.1, 0), new FrequencyFilterPoint(-0.1, 1),
@@ -75,10 +78,10 @@ namespace App.Tests
 
             var output = new FrequencyFiltering(mask, 1e6).Run(input);
 
-            for (int i = 0; i < 64; i++)
+            for (int i = 0; i < n; i++)
             {
-                Assert.Equal(inBand[i].Real * 64 / 13, output[i].Real, 9);
-                Assert.Equal(inBand[i].Imaginary * 64 / 13, output[i].Imaginary, 9);
+                Assert.Equal(inBand[i].Real * n / 13, output[i].Real, 9);
+                Assert.Equal(inBand[i].Imaginary * n / 13, output[i].Imaginary, 9);
             }
         }
 

@@ -96,6 +96,26 @@ namespace App.Tests
         }
 
         [Fact]
+        public void TextFileReadsBackUnderACommaDecimalCulture()
+        {
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            try
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+                var iq = new[] { new Complex(0.25, -1.5), new Complex(3, 0.125) };
+                Open("iq.csv").WriteComplex64(iq);
+                File.WriteAllText(PathOf("one.txt"), "0.25\n-1.5\n");
+
+                Assert.Equal(iq, Open("iq.csv").ReadComplex64());
+                Assert.Equal(iq.Take(1), Open("one.txt").ReadComplex64());
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+            }
+        }
+
+        [Fact]
         public void MatFileKeepsXDeltaBesideY()
         {
             var iq = Samples(10);

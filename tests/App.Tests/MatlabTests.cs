@@ -68,6 +68,7 @@ namespace App.Tests
         [InlineData("y = nosuch(s)", "Undefined function or variable 'nosuch'.")]
         [InlineData("y = size(s", "Error: Invalid expression.")]
         [InlineData("y = size(s);\ny = pwd(s)", "Error using pwd\nWrong number of input arguments.")]
+        [InlineData("y = nothing\ny = size(s);", "Undefined function or variable 'nothing'.")]
         public void ExecuteRaisesOutputThatReportsAnError(string command, string error)
         {
             var matlab = Start();

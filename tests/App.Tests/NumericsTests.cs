@@ -131,6 +131,16 @@ namespace App.Tests
         }
 
         [Fact]
+        public void PolyDataFitFitsALineThroughTwoPoints()
+        {
+            Assert.True(Numerics.PolyDataFit(out var c, 1, new double[] { 1, 3 }, new double[] { 5, 9 }, 2));
+            Assert.Equal(new[] { 3.0, 2 }, c.Select(v => Math.Round(v, 9)));
+
+            Assert.True(Numerics.PolyDataFit(out var cf, 1, new float[] { 1, 3 }, new float[] { 5, 9 }, 2));
+            Assert.Equal(new[] { 3.0, 2 }, cf.Select(v => Math.Round(v, 5)));
+        }
+
+        [Fact]
         public void PolyDataFitFailsOnRankDeficientData()
         {
             double[] x = { 2, 2, 2, 2 };

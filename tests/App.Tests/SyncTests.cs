@@ -52,6 +52,22 @@ namespace App.Tests
         }
 
         [Fact]
+        public void RealSynchronizeTakesAShorterReference()
+        {
+            // The signal is the reference delayed by 2.5 samples; the reference is cut to 240.
+            var signal = Signal(300, 9, 2.5, 0).Select(x => x.Real).ToArray();
+            var reference = Signal(300, 9, 0, 0).Select(x => x.Real).Take(240).ToArray();
+
+            var synced = WaveformSync.Synchronize(signal, reference, 240);
+
+            Assert.Equal(240, synced.Length);
+            // Away from the edges of the 240-sample window the synced reference follows the signal.
+            double error = Enumerable.Range(40, 160).Sum(i => Math.Pow(synced[i] - signal[i], 2));
+            Assert.True(error < 0.01 * Enumerable.Range(40, 160).Sum(i => signal[i] * signal[i]));
+            Assert.Equal(300, WaveformSync.Synchronize(signal, reference).Length);
+        }
+
+        [Fact]
         public void WaveformSyncOfUnrelatedSignalsFailsTheCoarseStep()
         {
             var sync = new WaveformSync(null, false) { Reference = Signal(1000, 6, 0, 0), Captured = Signal(1000, 7, 0, 0) };
@@ -75,6 +91,17 @@ namespace App.Tests
 
             Assert.Equal(captured.Skip(start).Take(length), sync.SyncedCaptured);
             Assert.True(StaticMethods.CalculateDeltaEvm(sync.SyncedCaptured, sync.SyncedReference, 0) < 1e-6);
+        }
+
+        [Fact]
+        public void FindPulsesKeepsTwoPulsesOneLowSampleApart()
+        {
+            // Marker 1 is high on 10..19 and 21..29.
+            var markers = Enumerable.Range(0, 40).Select(i => (byte)(i >= 10 && i < 30 && i != 20 ? 1 : 0)).ToArray();
+
+            var pulses = PulseSync.FindPulses(markers, 0, 0, 40);
+
+            Assert.Equal(new[] { Tuple.Create(10, 10), Tuple.Create(21, 9) }, pulses);
         }
     }
 }
