@@ -24,9 +24,9 @@ namespace SignalStudio.Converters
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
             double v;
-            // Text that does not parse, or a value that is not a string, gives 0.0 rather than a
-            // binding error.
-            return double.TryParse(value as string, out v) ? v : (object)0.0;
+            // Read in the invariant culture Convert writes in. Text that does not parse, or a value
+            // that is not a string, gives 0.0 rather than a binding error.
+            return double.TryParse(value as string, NumberStyles.Float, CultureInfo.InvariantCulture, out v) ? v : (object)0.0;
         }
     }
 }

@@ -104,7 +104,14 @@ namespace SignalStudio.Converters
 
             if (type1.IsEnum)
             {
-                value2 = Enum.Parse(type1, value2.ToString(), true);
+                try
+                {
+                    value2 = Enum.Parse(type1, value2.ToString(), true);
+                }
+                catch (ArgumentException)
+                {
+                    return false;
+                }
 
                 return true;
             }
@@ -117,7 +124,14 @@ namespace SignalStudio.Converters
                 return false;
             }
 
-            value2 = System.Convert.ChangeType(value2, type1, culture);
+            try
+            {
+                value2 = System.Convert.ChangeType(value2, type1, culture);
+            }
+            catch (Exception ex) when (ex is FormatException || ex is InvalidCastException || ex is OverflowException)
+            {
+                return false;
+            }
             return true;
         }
     }

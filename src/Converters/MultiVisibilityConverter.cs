@@ -95,6 +95,12 @@ namespace SignalStudio.Converters
                 dict.Add(expression, del);
             }
 
+            // A value that is not a bool (unset, null, or still resolving) gives false.
+            if (values.Any(x => !(x is bool)))
+            {
+                return false;
+            }
+
             var value = del.DynamicInvoke(values);
             // A result that is not a bool counts as false.
             var visibility = (value is bool) ? (bool)value : false;

@@ -53,24 +53,23 @@ namespace SignalStudio.Converters
             // text -> Visibility.
             if (this.True != null)
             {
-                // A match counts only if the found text is followed by a comma or the end of the
-                // list. With True = "On,Auto", "On" and "Auto" are Visible, but "Aut" is not
-                // because 'o' follows.
-                var index = this.True.IndexOf(text);
+                // A match counts only for a whole entry of the list. With True = "On,Auto", "On"
+                // and "Auto" are Visible, but "Aut" and "uto" are not.
+                var index = Array.IndexOf(this.True.Split(','), text);
                 if (index >= 0)
                 {
-                    return this.ToVisiblity(text.Length + index < this.True.Length ? this.True[text.Length + index] == ',' : true);
+                    return this.ToVisiblity(true);
                 }
                 return this.ToVisiblity(false);
             }
             if (this.False != null)
             {
-                var index = this.False.IndexOf(text);
+                var index = Array.IndexOf(this.False.Split(','), text);
                 if (index >= 0)
                 {
                     // The False list inverts the result, so a listed value is hidden and an
                     // unlisted one is visible.
-                    return this.ToVisiblity(!(text.Length + index < this.False.Length ? this.False[text.Length + index] == ',' : true));
+                    return this.ToVisiblity(false);
                 }
                 return this.ToVisiblity(true);
             }

@@ -124,8 +124,9 @@ namespace SignalStudio.Converters
 
         /// <summary>
         /// Brings value2 to value1's type. The same type is kept as it is. An enum target parses
-        /// value2's text ignoring case, and an unknown name throws rather than returning false.
-        /// Otherwise both values must be IConvertible and are changed using the given culture.
+        /// value2's text ignoring case, and an unknown name returns false. Otherwise both values
+        /// must be IConvertible and are changed using the given culture; text that does not
+        /// convert returns false.
         /// </summary>
         private static bool TryConvert(CultureInfo culture, object value1, ref object value2)
         {
@@ -139,7 +140,14 @@ namespace SignalStudio.Converters
 
             if (type1.IsEnum)
             {
-                value2 = Enum.Parse(type1, value2.ToString(), true);
+                try
+                {
+                    value2 = Enum.Parse(type1, value2.ToString(), true);
+                }
+                catch (ArgumentException)
+                {
+                    return false;
+                }
 
                 return true;
             }
@@ -152,7 +160,14 @@ namespace SignalStudio.Converters
                 return false;
             }
 
-            value2 = System.Convert.ChangeType(value2, type1, culture);
+            try
+            {
+                value2 = System.Convert.ChangeType(value2, type1, culture);
+            }
+            catch (Exception ex) when (ex is FormatException || ex is InvalidCastException || ex is OverflowException)
+            {
+                return false;
+            }
             return true;
         }
     }

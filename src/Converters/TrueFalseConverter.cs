@@ -72,7 +72,8 @@ namespace SignalStudio.Converters
             // lookup.
             if (value == null || !(value is bool))
             {
-                return Cases.FirstOrDefault(x => x.Content == null) ?? Else;
+                var nullCase = Cases.FirstOrDefault(x => x.Content == null);
+                return nullCase != null ? nullCase.Content : Else;
             }
 
             // The first case for a given bool wins, and later cases for the same bool are never

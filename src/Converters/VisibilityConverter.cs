@@ -26,7 +26,7 @@ namespace SignalStudio.Converters
     }
 
     [ValueConversion(typeof(bool), typeof(Visibility))]
-    public class InverseVisibilityConverter : ConverterMarkupExtension<VisibilityConverter>, IValueConverter
+    public class InverseVisibilityConverter : ConverterMarkupExtension<InverseVisibilityConverter>, IValueConverter
     {
         #region IValueConverter Members
 
@@ -66,7 +66,7 @@ namespace SignalStudio.Converters
     }
 
     [ValueConversion(typeof(bool), typeof(Visibility))]
-    public class InverseVisibilityCollapsedConverter : ConverterMarkupExtension<VisibilityConverter>, IValueConverter
+    public class InverseVisibilityCollapsedConverter : ConverterMarkupExtension<InverseVisibilityCollapsedConverter>, IValueConverter
     {
         #region IValueConverter Members
 

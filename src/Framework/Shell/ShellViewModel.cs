@@ -217,7 +217,7 @@ namespace SignalStudio.Framework.Shell
 		
 		public void About()
 		{
-			var localSettings = ApplicationManager.SelectedApplication.Get<LocalSettings>();
+			var localSettings = NullChecks.Return(ApplicationManager.SelectedApplication, x => x.Get<LocalSettings>(), default(LocalSettings));
 			
 			if (localSettings == null)
 			{
