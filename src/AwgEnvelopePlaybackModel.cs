@@ -130,11 +130,11 @@ namespace SignalStudio
 			                                	iqMod.IQDelaySetting,
 			                                });
 			
-			// Order matters: the second pass runs last. So settings in both lists, such as
+			// Order matters: the visible pass runs last. So settings in both lists, such as
 			// address, identity, sample rate, trigger source, output enabled and voltage offset,
 			// end up visible.
-			visible.ForEach(x => x.Visible = false);
-			notVisible.ForEach(x => x.Visible = true);
+			notVisible.ForEach(x => x.Visible = false);
+			visible.ForEach(x => x.Visible = true);
 		}
 		
 		public override object CreateViewModel()

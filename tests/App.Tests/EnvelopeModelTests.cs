@@ -66,7 +66,7 @@ namespace App.Tests
 
             var awg = Model(true).EnvelopeSignalGeneratorModel;
             awg.TrackSetting.Value = true;
-            Assert.Equal(new[] { false, true, true }, new[] { awg.IQDelaySetting.Visible, awg.FilterSetting.Visible, awg.AddressSetting.Visible });
+            Assert.Equal(new[] { true, false, true }, new[] { awg.IQDelaySetting.Visible, awg.FilterSetting.Visible, awg.AddressSetting.Visible });
         }
 
         [Theory]

@@ -74,20 +74,20 @@ namespace App.Tests
         {
             var model = new AwgEnvelopePlaybackModel();
             var awg = model.EnvelopeSignalGeneratorModel;
-            awg.FilterSetting.Visible = false;
+            awg.IQDelaySetting.Visible = false;
             var grid = new PropertyGridViewModel(model.DetailSettings());
-            var iqDelay = Row(grid, awg.IQDelaySetting);
+            var filter = Row(grid, awg.FilterSetting);
             var heard = new List<string>();
-            iqDelay.PropertyChanged += (s, e) => heard.Add(e.PropertyName);
-            Assert.Null(Row(grid, awg.FilterSetting));
+            filter.PropertyChanged += (s, e) => heard.Add(e.PropertyName);
+            Assert.Null(Row(grid, awg.IQDelaySetting));
 
             Row(grid, awg.OutputEnabledSetting).IsChecked = true;
 
-            // The generator's Couple shows the filter and hides the IQ delay.
+            // The generator's Couple shows the IQ delay and hides the filter.
             Assert.True(awg.OutputEnabledSetting.Value);
-            Assert.NotNull(Row(grid, awg.FilterSetting));
-            Assert.Null(Row(grid, awg.IQDelaySetting));
-            Assert.False(iqDelay.Visible);
+            Assert.NotNull(Row(grid, awg.IQDelaySetting));
+            Assert.Null(Row(grid, awg.FilterSetting));
+            Assert.False(filter.Visible);
             Assert.Contains("Visible", heard);
         }
 
