@@ -113,8 +113,8 @@ namespace App.Tests
             Assert.Equal(played, model.Download(InstrumentFixture.Tones(true), name));
             Assert.Equal(selected, Query(":RADio:ARB:WAVeform?"));
             Assert.Equal(played ? "1" : "0", Query(":RADio:ARB?"));
-            Assert.Equal(played, log.Lines.Count == 0);
-            Assert.True(played || log.Lines.Single().Contains("-257,"));
+            Assert.Equal(played ? 0 : 2, log.Lines.Count);
+            Assert.True(played || log.Lines[0].Contains("Failed to transfer") && log.Lines[1].Contains("-257,"));
         }
 
         [Fact]
@@ -204,6 +204,30 @@ namespace App.Tests
 
             Assert.Equal("\"WFM1:other\"", Query(":RADio:ARB:WAVeform?"));
             Assert.Equal(-3, f.Generator.Playing().Power);
+        }
+
+        [Fact]
+        public void InMultiChannelModePlaySendAmplitudeAndAFileDownloadDriveTheChannelsGenerator()
+        {
+            f.Play(InstrumentFixture.Tones(false));
+            var model = Model(out var log);
+            model.MultiChannelEnabledSetting.Value = true;
+            using (var connection = model.Build())
+            {
+                Assert.Null(connection.SG);
+                Assert.True(model.Play(connection, 1));
+                model.Amplitude = -3;
+                model.SendAmplitude(connection);
+            }
+
+            Assert.Equal(-3, f.Generator.Playing().Power);
+            var waveform = new SmallWaveform64(InstrumentFixture.Tones(true), new byte[2000]) { SampleRate = InstrumentFixture.SampleRate };
+            waveform.UpdateExportService(model.Get<ExportServiceBase>());
+            var path = waveform.ExportToTempFile("burst");
+            Assert.True(model.Download(path, "burst"));
+            Assert.Equal("\"SWFM1:burst\"", Query(":RADio:ARB:WAVeform?"));
+            Assert.Empty(log.Lines);
+            File.Delete(path);
         }
 
         [Fact]

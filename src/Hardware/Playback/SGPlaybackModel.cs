@@ -334,7 +334,7 @@ namespace SignalStudio.Hardware.Playback
 
                     downloadItem.InstrumentFileName = fullInstrumentFileName;
 
-                    fileDownloader.Download(connection.SG, downloadItem);
+                    fileDownloader.Download(sg, downloadItem);
 
                     CheckError(sg, fullInstrumentFileName);
 
@@ -372,12 +372,13 @@ namespace SignalStudio.Hardware.Playback
             var application = this.Ancestor<ApplicationBase>();
 
             // The instrument may report the name with or without a storage prefix, so the suffix
-            // match runs both ways, ignoring case: "SWFM1:tone" matches "tone". Problems are only
-            // logged as warnings.
+            // match runs both ways, ignoring case: "SWFM1:tone" matches "tone". An empty name
+            // matches nothing. Problems are only logged as warnings.
             var checkFileName = sg.Query(":RADio:ARB:WAVeform?").Trim('\"');
 
-            if (!checkFileName.EndsWith(instrumentFileName, StringComparison.OrdinalIgnoreCase)
-                && !instrumentFileName.EndsWith(checkFileName, StringComparison.OrdinalIgnoreCase))
+            if (checkFileName.Length == 0
+                || (!checkFileName.EndsWith(instrumentFileName, StringComparison.OrdinalIgnoreCase)
+                && !instrumentFileName.EndsWith(checkFileName, StringComparison.OrdinalIgnoreCase)))
             {
                 application.Log.Warning("Failed to transfer IQ waveform to the signal generator.");
             }
@@ -392,9 +393,8 @@ namespace SignalStudio.Hardware.Playback
 
         public override bool Play(Connection connection, double rms)
         {
-            // Uses connection.SG directly, so this always drives the single-channel generator,
-            // unlike the paths that go through GetSG.
-            var sg = connection.SG;
+            // GetSG picks this channel's generator in multi-channel mode, as the other paths do.
+            var sg = GetSG(connection);
 
             sg.Send("*CLS");
 
@@ -444,7 +444,7 @@ namespace SignalStudio.Hardware.Playback
 
         public override void SendAmplitude(Connection connection)
         {
-            connection.SG.Amplitude = SignalGeneratorModel.Amplitude;
+            GetSG(connection).Amplitude = SignalGeneratorModel.Amplitude;
         }
 
         public override string Address
