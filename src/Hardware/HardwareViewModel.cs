@@ -13,6 +13,7 @@ namespace SignalStudio.Hardware
 	{
 		bool isConnecting;
 		bool connected;
+		Task connecting;
 
 		public PropertyGridViewModel PropertyGridViewModel { get; protected set; }
 
@@ -94,9 +95,9 @@ namespace SignalStudio.Hardware
 		protected virtual void DoConnect()
 		{
 			IsConnecting = true;
-			// The connect runs on a worker thread; the continuation runs on the context current
-			// when DoConnect was called.
-			Task.Factory.StartNew(new Action(
+			// The connect runs on a worker thread, kept in connecting; the continuation runs on the
+			// context current when DoConnect was called.
+			(connecting = Task.Factory.StartNew(new Action(
 				() => {
 					StaticMethods.UpdateCulture();
 					var now = DateTime.Now;
@@ -117,7 +118,7 @@ namespace SignalStudio.Hardware
 					if ((DateTime.Now - now).TotalMilliseconds < 200)
 						System.Threading.Thread.Sleep(200);
 				})
-				).ContinueWith(task => {
+				)).ContinueWith(task => {
 					// IsConnecting is cleared first, so a failed connect that sets Connected to
 					// false reaches Model.Disconnect.
 					IsConnecting = false;
@@ -133,12 +134,13 @@ namespace SignalStudio.Hardware
 				return false;
 			}
 
-            // DoConnect returns at once; the sleep gives the background connect 500 ms before
-            // IsConnected is read.
+            // A connect starts only when none is running; a progress dialog waits for it, so the
+            // UI keeps drawing, and IsConnected is read once it has finished.
             if (!Model.IsConnected)
             {
-                DoConnect();
-                System.Threading.Thread.Sleep(500);
+                if (!IsConnecting)
+                    DoConnect();
+                Loader.ShowDialog(new ProgressViewModel { DisplayName = "Connect", Action = x => connecting.Wait(), CancelAction = x => { }, CancelVisible = false });
             }
 
             return Model.IsConnected;

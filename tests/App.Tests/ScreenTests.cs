@@ -2,7 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading;
+using System.Threading.Tasks;
 using Caliburn.Micro;
 using MatlabStandIn;
 using SignalStudio;
@@ -159,6 +162,64 @@ namespace App.Tests
             var message = Assert.IsAssignableFrom<IMessageBox>(Assert.Single(dialogs.Shown));
             Assert.Equal("The instrument address is emtpy.", message.Message);
             Assert.Equal(MessageBoxOptions.Ok, message.Options);
+        }
+
+        [Fact]
+        public void CheckConnectionWaitsForASlowConnectAndStartsNoSecondOne()
+        {
+            // A generator that takes a second to tell who it is, and counts how often it is asked.
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int asked = 0;
+            Task.Run(() =>
+            {
+                using (var client = listener.AcceptTcpClient())
+                {
+                    var reader = new StreamReader(client.GetStream());
+                    var writer = new StreamWriter(client.GetStream()) { AutoFlush = true, NewLine = "\n" };
+                    for (var line = reader.ReadLine(); line != null; line = reader.ReadLine())
+                    {
+                        if (line == "*IDN?")
+                        {
+                            Interlocked.Increment(ref asked);
+                            Thread.Sleep(1000);
+                        }
+
+                        if (line.EndsWith("?"))
+                        {
+                            writer.WriteLine(line == "*IDN?" ? "Maker,X1,1,A.01" : "1");
+                        }
+                    }
+                }
+            });
+
+            var model = (SGPlaybackModel)ApplicationTests.Compose().SelectedApplication.PlaybackManager.SelectedItem;
+            model.SignalGeneratorModel.Address = "TCPIP0::127.0.0.1::" + ((IPEndPoint)listener.LocalEndpoint).Port + "::SOCKET";
+            var localSettings = model.Get<LocalSettings>();
+            localSettings.FileName = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xml");
+            Dialogs.Install();
+            var vm = new PlaybackViewModel(model);
+            var context = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(new SynchronizationContext());
+            try
+            {
+                Assert.True(vm.CheckConnection());
+                Assert.True(SpinWait.SpinUntil(() => !vm.IsConnecting && vm.Connected, 10000));
+                vm.Connected = false;
+
+                // A check while a connect runs waits for that connect.
+                vm.Connected = true;
+                Assert.True(vm.IsConnecting);
+                Assert.True(vm.CheckConnection());
+                Assert.Equal(2, asked);
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(context);
+                File.Delete(localSettings.FileName);
+                model.SignalGeneratorModel.Driver.Close();
+                listener.Stop();
+            }
         }
 
         [Fact]
