@@ -24,7 +24,7 @@ namespace SignalStudio.Hardware.Capture
 
 			var dialog = new Microsoft.Win32.SaveFileDialog { Filter = "MAT (*.mat)|*.mat|TXT (*.txt)|*.txt|CSV (*.csv)|*.csv" };
 			// The capture runs only after a file name is chosen. The extension of that name picks
-			// the writer.
+			// the writer; another extension takes the writer of the type chosen in the dialog.
 			if (dialog.ShowDialog() == true)
 			{
 				var data = DoCapture();
@@ -38,6 +38,8 @@ namespace SignalStudio.Hardware.Capture
 					iqFile = new IQMatlabFile( fileName );
 				else if (fileName.EndsWith(".txt", StringComparison.OrdinalIgnoreCase) || fileName.EndsWith(".csv", StringComparison.OrdinalIgnoreCase))
 					iqFile = new IQTextFile( fileName );
+				else
+					iqFile = dialog.FilterIndex == 1 ? (IQFile)new IQMatlabFile( fileName ) : new IQTextFile( fileName );
 
 				iqFile.WriteComplex64( data );
 			}
