@@ -114,7 +114,7 @@ namespace SignalStudio.Measurements
                 if (Po < 1e-10)
                 {
                     Pout = -100;
-                    PoutOverPin = 100;
+                    PoutOverPin = -100;
                     Pin = -100;
                     Phase = 0;
                     return;

@@ -1,5 +1,7 @@
 using System;
+using System.Globalization;
 using System.Linq;
+using System.Threading;
 using SignalStudio;
 using SignalStudio.Measurements;
 using SignalStudio.Measurements.ACP;
@@ -112,6 +114,39 @@ namespace App.Tests
         }
 
         [Fact]
+        public void UnderACommaDecimalCultureTheMeasurementsSendAndReadNumbersAsTheInstrumentDoes()
+        {
+            var culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                f.Play(InstrumentFixture.Tones(true));
+                var result = Measure(Settings(false, true));
+                AssertPowers(result, InstrumentFixture.Level, -15);
+                Assert.InRange(result.SpectrumTrace.TraceData.Max(x => x.Value), -100, InstrumentFixture.Level);
+
+                // Fast power 125 µs after the burst starts: the burst fills a quarter of the 100 µs.
+                f.Analyzer.Options = "B40,FP2";
+                var settings = Settings(false, true);
+                settings.FastPowerState = true;
+                settings.SignalAnalyzer.TriggerDelay = 125e-6;
+                AssertPowers(Measure(settings), InstrumentFixture.Level - 3.01, -15);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
+        }
+
+        [Fact]
+        public void CopyTakesTheOverrangeFlag()
+        {
+            var result = new AcpMeasurmentResult();
+            result.Copy(new AcpMeasurmentResult { AdcOverRange = true });
+            Assert.True(result.AdcOverRange);
+        }
+
+        [Fact]
         public void ResultParsersRejectEmptyRepliesAndShortBuffers()
         {
             var result = new AcpMeasurmentResult();
@@ -143,6 +178,15 @@ namespace App.Tests
             Assert.InRange(middle, gain - 0.05, gain + 0.05);
             Assert.InRange(measurement.Phase.Select(Math.Abs).OrderBy(v => v).ElementAt(x.Length / 2), 0, 0.5);
             Assert.InRange(measurement.DeltaEvm, 0, 1);
+        }
+
+        [Fact]
+        public void AmampmGivesASilentOutputSampleTheGainFloor()
+        {
+            var x = InstrumentFixture.Tones(false);
+            var measurement = new AmampmMeasurement { XRef = x, YSig = x.Select((v, i) => i == 5 ? Complex.Zero : v).ToArray() };
+            measurement.Run();
+            Assert.Equal(-100, measurement.PowerSigOverPowerRef[5]);
         }
 
         [Fact]

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using MathNet.Numerics.LinearAlgebra;
 using MathNet.Numerics.LinearAlgebra.Double;
@@ -183,15 +184,15 @@ namespace SignalStudio.Measurements.ACP
             int numberOfAdjacents = m_AcpSettings.AdjacentChannelCount;
 
 
-            // Build our settings strings to send to the SA:
-            string AcqSettingsStr = string.Format("\"AcquisitionTime={0},CenterFrequency={1},DCCoupled={2},DetectorType={3},DoNoiseCorrection={4},DoSpurSuppression={5},IFType={6},IncludePowerSpectrum={7}\"",
+            // Build our settings strings to send to the SA, numbers with the instrument's dot decimals:
+            string AcqSettingsStr = string.Format(CultureInfo.InvariantCulture, "\"AcquisitionTime={0},CenterFrequency={1},DCCoupled={2},DetectorType={3},DoNoiseCorrection={4},DoSpurSuppression={5},IFType={6},IncludePowerSpectrum={7}\"",
                                                   AcquisitionTimetime, CenterFrequency, DCCoupled, IFDetectorType, DoNoiseCorrection, DoSpurSuppression, IFType, IncludePowerSpectrum);
 
             string AnalogSetingsStr = string.Format("\"ElecAttBypass={0},ElecAttenuation={1},IFGain={2},MechAttenuation={3},PreAmpMode={4}\"", ElecAttBypass, ElecAttenuation, IFGain, MechAttenuation, PreAmplifierMode);
 
-            string TraceSettingsStr = string.Format("\"ResolutionBW={0},ResolutionBWMode={1}\"", ResolutionBW, ResolutionBWmode);
+            string TraceSettingsStr = string.Format(CultureInfo.InvariantCulture, "\"ResolutionBW={0},ResolutionBWMode={1}\"", ResolutionBW, ResolutionBWmode);
 
-            string TriggerSettingsStr = string.Format("\"TriggerDelay={0},TriggerSource={1}\"", TriggerDelay, TriggerSource);
+            string TriggerSettingsStr = string.Format(CultureInfo.InvariantCulture, "\"TriggerDelay={0},TriggerSource={1}\"", TriggerDelay, TriggerSource);
 
             sa.Send("*CLS");
 
@@ -201,6 +202,8 @@ namespace SignalStudio.Measurements.ACP
             sa.Send("CALC:FPOW:POW1:DEF " + AcqSettingsStr);
             // Third, apply any Analog settings:
             sa.Send("CALC:FPOW:POW1:DEF " + AnalogSetingsStr);
+            // Fourth, apply any Trace settings:
+            sa.Send("CALC:FPOW:POW1:DEF " + TraceSettingsStr);
 
             // Fifth, apply any Trigger settings:
             sa.Send("CALC:FPOW:POW1:DEF " + TriggerSettingsStr);
@@ -216,14 +219,14 @@ namespace SignalStudio.Measurements.ACP
             {
                 if (off != 0)
                 {
-                    primary_bandwidth += primary_bw;
+                    primary_bandwidth += primary_bw.ToString(CultureInfo.InvariantCulture);
                     if (off != numberOfAdjacents) primary_bandwidth += ", ";
-                    offsets += (off * offset).ToString();
+                    offsets += (off * offset).ToString(CultureInfo.InvariantCulture);
                     if (off != numberOfAdjacents) offsets += ", ";
                 }
                 else
                 {
-                    primary_bandwidth += ref_bw;
+                    primary_bandwidth += ref_bw.ToString(CultureInfo.InvariantCulture);
                     if (off != numberOfAdjacents) primary_bandwidth += ", ";
                     offsets += "0";
                     if (off != numberOfAdjacents) offsets += ", ";

@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using System.Globalization;
 using System.Linq;
 
 namespace SignalStudio.Measurements.ACP
@@ -253,6 +254,7 @@ namespace SignalStudio.Measurements.ACP
 
             this.IsResultsValid = src.IsResultsValid;
             this.IsNew = src.IsNew;
+            this.AdcOverRange = src.AdcOverRange;
 
             this.CenterFreq = src.CenterFreq;
             this.Span = src.Span;
@@ -330,33 +332,33 @@ namespace SignalStudio.Measurements.ACP
             double[] rd7 = new double[r7.Length];
 
             // All four replies are converted before any property is set. A FormatException from
-            // double.Parse, which follows the current culture, therefore leaves this object
-            // unchanged.
+            // double.Parse (invariant culture, as the instrument writes numbers) therefore leaves
+            // this object unchanged.
             int i = 0;
             foreach (string s in r1)
             {
-                rd1[i] = double.Parse(s);
+                rd1[i] = double.Parse(s, CultureInfo.InvariantCulture);
                 i++;
             }
 
             i = 0;
             foreach (string s in r2)
             {
-                rd2[i] = double.Parse(s);
+                rd2[i] = double.Parse(s, CultureInfo.InvariantCulture);
                 i++;
             }
 
             i = 0;
             foreach (string s in r3)
             {
-                rd3[i] = double.Parse(s);
+                rd3[i] = double.Parse(s, CultureInfo.InvariantCulture);
                 i++;
             }
 
             i = 0;
             foreach (string s in r7)
             {
-                rd7[i] = double.Parse(s);
+                rd7[i] = double.Parse(s, CultureInfo.InvariantCulture);
                 i++;
             }
 
@@ -471,7 +473,8 @@ namespace SignalStudio.Measurements.ACP
                 }
 
                 // Without a spectrum there is no reference level or span: Ref 0, Span at its "no
-                // span" value, and an empty trace.
+                // span" value, and an empty trace. The reply has no overrange flag, so it is cleared.
+                this.AdcOverRange = false;
                 this.Ref = 0;
                 this.CenterFreq = centerFreq;
                 this.Span = double.MinValue;
@@ -665,6 +668,7 @@ namespace SignalStudio.Measurements.ACP
                     }
                 }
 
+                this.AdcOverRange = false;
                 this.Ref = 0;
                 this.CenterFreq = centerFreq;
                 this.Span = double.MinValue;

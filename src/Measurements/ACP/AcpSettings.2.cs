@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Globalization;
 using System.Linq;
 
 namespace SignalStudio.Measurements.ACP
@@ -164,7 +165,7 @@ namespace SignalStudio.Measurements.ACP
                 if (string.IsNullOrEmpty(bwStr) == false)
                     bwStr += ", ";
                 if (offset != null && offset.OffsetFreqState == ParameterOnOff.On)
-                    bwStr += offset.IntegBW;
+                    bwStr += offset.IntegBW.ToString(CultureInfo.InvariantCulture);
                 else
                     bwStr += "0";
             }
@@ -179,7 +180,7 @@ namespace SignalStudio.Measurements.ACP
                 if (string.IsNullOrEmpty(FreqStr) == false)
                     FreqStr += ", ";
                 if (offset != null && offset.OffsetFreqState == ParameterOnOff.On)
-                    FreqStr += offset.OffsetFreq;
+                    FreqStr += offset.OffsetFreq.ToString(CultureInfo.InvariantCulture);
                 else
                     FreqStr += "0";
             }

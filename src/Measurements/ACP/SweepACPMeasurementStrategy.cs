@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System;
 using System.Diagnostics;
 using System.ComponentModel;
+using System.Globalization;
 
 namespace SignalStudio.Measurements.ACP
 {
@@ -193,14 +194,14 @@ namespace SignalStudio.Measurements.ACP
                 {
                     // cf1 gets the carrier bandwidth and cw1 the carrier width, the same two
                     // values the preset path sends from MeasureBandwidth and CarrierSpacing.
-                    cf1 = Convert.ToDouble(sa.Query("ACP:CARR1:LIST:BAND?"));
-                    cw1 = Convert.ToDouble(sa.Query("ACP:CARR1:LIST:WIDT?"));
+                    cf1 = Convert.ToDouble(sa.Query("ACP:CARR1:LIST:BAND?"), CultureInfo.InvariantCulture);
+                    cw1 = Convert.ToDouble(sa.Query("ACP:CARR1:LIST:WIDT?"), CultureInfo.InvariantCulture);
                     string[] offsetStates = sa.Query("ACP:OFFS1:LIST:STATE?").Split(',');
                     string[] refOffsetFreq = sa.Query("ACP:OFFS1:LIST?").Split(',');
                     string[] offsetBws = sa.Query("ACP:OFFS1:LIST:BAND?").Split(',');
                     // Ref and Span are set only on this recall path.
-                    Result.Ref = Convert.ToDouble(sa.Query("DISP:ACP:VIEW:WIND:TRAC:Y:RLEV?"));
-                    Result.Span = Convert.ToDouble(sa.Query("ACP:FREQ:SPAN?"));
+                    Result.Ref = Convert.ToDouble(sa.Query("DISP:ACP:VIEW:WIND:TRAC:Y:RLEV?"), CultureInfo.InvariantCulture);
+                    Result.Span = Convert.ToDouble(sa.Query("ACP:FREQ:SPAN?"), CultureInfo.InvariantCulture);
                     string[] sidesString = sa.Query("ACP:OFFS:LIST:SIDE?").Split(',');
 
                     string ovType = sa.Query("ACP:OFFS1:TYPE?");
@@ -230,8 +231,8 @@ namespace SignalStudio.Measurements.ACP
                         aoStates[iOffset] = offsetState == "1" ? true : false;
                         if (aoStates[iOffset])
                             activeOffsetIndex = iOffset + 1;
-                        offsetFreqs[iOffset] = Convert.ToDouble(refOffsetFreq[iOffset]);
-                        offsetBWs[iOffset] = Convert.ToDouble(offsetBws[iOffset]);
+                        offsetFreqs[iOffset] = Convert.ToDouble(refOffsetFreq[iOffset], CultureInfo.InvariantCulture);
+                        offsetBWs[iOffset] = Convert.ToDouble(offsetBws[iOffset], CultureInfo.InvariantCulture);
                         // A side string that matches none of these leaves default(OffsetSide) in
                         // place.
                         if (sidesString[iOffset].ToUpper() == "BOTH")
@@ -357,7 +358,7 @@ namespace SignalStudio.Measurements.ACP
                 {
                     // The loop stops at the first unparsable value. Later slots keep 0 but are
                     // still exposed, with ValidTrace false.
-                    if (!double.TryParse(tracePointString, out  traceData[iTrace]))
+                    if (!double.TryParse(tracePointString, NumberStyles.Float, CultureInfo.InvariantCulture, out  traceData[iTrace]))
                     {
                         break;
                     }
