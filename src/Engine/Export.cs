@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 
 namespace SignalStudio
@@ -28,22 +29,24 @@ namespace SignalStudio
     }
 
     /// <summary>
-    /// Downloads to the connection's signal generator: the waveform goes through a waveform file
-    /// into SWFM1 and is selected.
+    /// Downloads to the playback model's signal generator on the connection (its channel's in
+    /// multi-channel mode): the waveform goes through a waveform file into SWFM1 and is selected.
     /// </summary>
     public class SGDownloader : IQDownloader
     {
         private readonly ExportServiceBase exportService;
         private readonly bool mirrorSpectrum;
+        private readonly Func<Connection, SignalGenerator> getSG;
 
         /// <summary>
         /// With mirrorSpectrum the conjugate IQ is sent, which mirrors the spectrum about the
         /// carrier.
         /// </summary>
-        public SGDownloader(ExportServiceBase exportService, bool mirrorSpectrum)
+        public SGDownloader(ExportServiceBase exportService, bool mirrorSpectrum, Func<Connection, SignalGenerator> getSG)
         {
             this.exportService = exportService;
             this.mirrorSpectrum = mirrorSpectrum;
+            this.getSG = getSG;
         }
 
         public override void Download(Connection connection, SmallWaveform64 waveform, string instrumentFileName)
@@ -69,7 +72,7 @@ namespace SignalStudio
                 InstrumentFileName = instrumentFileName,
                 SelectedAfterDownload = true
             };
-            new FileDownloader().Download(connection.SG, item);
+            new FileDownloader().Download(getSG(connection), item);
         }
     }
 }

@@ -48,7 +48,7 @@ namespace App.Tests
         }
 
         [Fact]
-        public void ExecuteRunsOneLineOrEachOfSeveralAndKeepsTheLastOutput()
+        public void ExecuteRunsOneLineOrAScriptOfSeveralLines()
         {
             var matlab = Start();
             matlab.PutCharArray("s", "base", "abc");

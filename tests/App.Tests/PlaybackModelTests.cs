@@ -207,7 +207,7 @@ namespace App.Tests
         }
 
         [Fact]
-        public void InMultiChannelModePlaySendAmplitudeAndAFileDownloadDriveTheChannelsGenerator()
+        public void InMultiChannelModePlaySendAmplitudeAndDownloadsDriveTheChannelsGenerator()
         {
             f.Play(InstrumentFixture.Tones(false));
             var model = Model(out var log);
@@ -226,6 +226,12 @@ namespace App.Tests
             var path = waveform.ExportToTempFile("burst");
             Assert.True(model.Download(path, "burst"));
             Assert.Equal("\"SWFM1:burst\"", Query(":RADio:ARB:WAVeform?"));
+            using (var connection = model.Build())
+            {
+                model.CreateDownloader().Download(connection, waveform, "cal");
+            }
+
+            Assert.Equal("\"SWFM1:cal\"", Query(":RADio:ARB:WAVeform?"));
             Assert.Empty(log.Lines);
             File.Delete(path);
         }

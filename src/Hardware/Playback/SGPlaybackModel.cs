@@ -247,7 +247,7 @@ namespace SignalStudio.Hardware.Playback
 
         public override IQDownloader CreateDownloader()
         {
-            return new SGDownloader(this.Get<ExportServiceBase>(), MirrorSpectrumEnabled);
+            return new SGDownloader(this.Get<ExportServiceBase>(), MirrorSpectrumEnabled, GetSG);
         }
 
         public override void Prepare(Connection connection)
