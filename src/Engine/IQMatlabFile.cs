@@ -170,8 +170,7 @@ namespace SignalStudio.Engine
             var data = MatlabReader.Unpack<System.Numerics.Complex>(matlabMatrix);
             // A row vector (more columns than rows) is read from row 0; otherwise only column 0 is
             // used and further columns are ignored.
-            var complexArray = data.ColumnCount > data.RowCount ? data.Row(0).ToArray() : data.Column(0).ToArray();
-            return complexArray;
+            return data.ColumnCount > data.RowCount ? data.Row(0).ToArray() : data.Column(0).ToArray();
         }
     }
 }

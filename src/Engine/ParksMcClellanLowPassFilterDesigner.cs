@@ -398,7 +398,7 @@ namespace SignalStudio.Engine
             double t;
             int edgeLen = 2 * (nbands - 1);
             double[] edge, edge1;
-            double temp1, temp2, dinf;
+            double temp1, temp2;
             edge = new double[edgeLen / 2];
             edge1 = new double[edgeLen / 2];
             for (i = 0; i < edgeLen / 2; i++)
@@ -425,8 +425,7 @@ namespace SignalStudio.Engine
                 }
             }
 
-            dinf = t;
-            order = (int)(System.Math.Ceiling(dinf) + 0.5) - 1;
+            order = (int)(System.Math.Ceiling(t) + 0.5) - 1;
             if (order % 2 == 0)
             {
                 order++;

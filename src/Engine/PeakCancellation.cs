@@ -45,7 +45,7 @@ namespace SignalStudio.Engine
             var cV1 = new Complex[cV.Length];
             var cV2 = new Complex[cV.Length];
 
-            int loopCount = (int)Math.Floor((double)inputV.Length / (double)blockSize);
+            int loopCount = (int)Math.Floor((double)inputV.Length / blockSize);
 
             bool peakOn = false;
             int peakStart = 0;

@@ -99,7 +99,7 @@ namespace SignalStudio.Engine
 
             string errMsg;
             // For example, 250 samples with a frame of 100 gives 3 frames.
-            int frameNum = (int)Math.Ceiling((double)length / (double)m_FrameLength);
+            int frameNum = (int)Math.Ceiling((double)length / m_FrameLength);
             int ptr = 0;
             for (int i = 0; i < frameNum; i++)
             {

@@ -121,7 +121,6 @@ namespace SignalStudio.Engine
             double* s = stackalloc double[1];
             double max = 0;
             double m = 0;
-            double aver = 0;
             double papr1;
 
             // Without rfblanking, samples of exactly zero magnitude are excluded. With rfblanking,
@@ -168,8 +167,7 @@ namespace SignalStudio.Engine
             if (count1 != 0)
             {
                 *average = m / count1;
-                aver = max / *average;
-                papr1 = aver;
+                papr1 = max / *average;
                 papr1 = 10 * (Math.Log(papr1) / Math.Log(10));
             }
             else

@@ -41,9 +41,7 @@ namespace SignalStudio.Engine
             Complex[] synced = Reference.Range(-offset, -offset + Captured.Length - 1, true);
 
             // DelayAdjust overwrites synced in place with the shifted and rotated reference.
-            double delay = DelayAdjust(Captured.Length, Captured, synced);
-
-            Delay = delay;
+            Delay = DelayAdjust(Captured.Length, Captured, synced);
 
             SyncedReference = synced;
         }
@@ -102,11 +100,9 @@ namespace SignalStudio.Engine
 
             Complex[] synced = referenceSignal.Range(-offset, -offset + numberOfSamples - 1, true);
 
-            Complex[] sync3 = synced;
+            DelayAdjust(synced.Length, signal, synced);
 
-            DelayAdjust(sync3.Length, signal, sync3);
-
-            return sync3;
+            return synced;
         }
 
         public static int RawSync(double[] signal, double[] referenceSignal, int offset, bool useAllWaveform)
