@@ -74,13 +74,13 @@ namespace SignalStudio.Engine
                 {
                     yield break;
                 }
-                var l_i = reader_i.ReadLine();
-                var l_q = reader_q.ReadLine();
-                while (l_i != null && l_q != null)
+                var line_i = reader_i.ReadLine();
+                var line_q = reader_q.ReadLine();
+                while (line_i != null && line_q != null)
                 {
-                    curr.Real = l_i.ToDouble();
+                    curr.Real = line_i.ToDouble();
                     count++;
-                    curr.Imaginary = l_q.ToDouble();
+                    curr.Imaginary = line_q.ToDouble();
                     count++;
                     yield return curr;
 
@@ -98,8 +98,8 @@ namespace SignalStudio.Engine
                     {
                         yield break;
                     }
-                    l_i = reader_i.ReadLine();
-                    l_q = reader_q.ReadLine();
+                    line_i = reader_i.ReadLine();
+                    line_q = reader_q.ReadLine();
                 }
             }
         }

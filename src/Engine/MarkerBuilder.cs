@@ -177,8 +177,8 @@ namespace SignalStudio.Engine
                     if (definedBits.IndexOf(',') > 0)
                     {
                         outputM.SetBits(i, 0, outputM.Length, 0);
-                        var ss = definedBits.Split(new char[] { ',', ';' });
-                        var indexes = (from x in ss select x.ToInt32(-1)).ToArray();
+                        var entries = definedBits.Split(new char[] { ',', ';' });
+                        var indexes = (from x in entries select x.ToInt32(-1)).ToArray();
 
                         // An entry that comes out negative (ToInt32 is given -1 as its fallback)
                         // or an odd count of entries throws.

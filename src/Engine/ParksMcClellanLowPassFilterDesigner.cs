@@ -41,8 +41,8 @@ namespace SignalStudio.Engine
             ComplexFilter filter;
             var pmGenerator = new ParksMcClellanLowPassFilterDesigner();
             pmGenerator.Initializer(passFrequency, stopFrequency, passRipple, stopRipple, fs, maximumOrder);
-            var reload = pmGenerator.Design();
-            if (!reload)
+            var success = pmGenerator.Design();
+            if (!success)
             {
                 throw new InvalidOperationException(pmGenerator.ErrorMessage);
             }

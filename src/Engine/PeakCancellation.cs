@@ -23,7 +23,7 @@ namespace SignalStudio.Engine
                 throw new ArgumentNullException();
 
             double papr = 0;
-            double peak_power = 0;
+            double average_power = 0;
             double threshold_power = 0;
             double threshold_level = 0;
 
@@ -31,7 +31,7 @@ namespace SignalStudio.Engine
             // Works on a copy, so inputV is never modified.
             Array.Copy(inputV, iterV, inputV.Length);
 
-            StaticMethods.CalculatePAPR(inputV, rfblanking, out papr, out peak_power);
+            StaticMethods.CalculatePAPR(inputV, rfblanking, out papr, out average_power);
 
             // When the requested threshold is already above the measured papr, the unchanged copy
             // is returned.
@@ -53,14 +53,14 @@ namespace SignalStudio.Engine
             double max = 0;
             int maxIndex = 0;
 
-            for (int iter = 0; iter < max_iter && peak_power != 0; iter++)
+            for (int iter = 0; iter < max_iter && average_power != 0; iter++)
             {
                 Array.Clear(cV, 0, cV.Length);
                 Array.Clear(cV1, 0, cV1.Length);
                 Array.Clear(cV2, 0, cV2.Length);
 
-                // Example: threshold_dB 6 gives 3.98 × peak_power.
-                threshold_power = Math.Pow(10, threshold_dB / 10) * peak_power;
+                // Example: threshold_dB 6 gives 3.98 × average_power.
+                threshold_power = Math.Pow(10, threshold_dB / 10) * average_power;
 
                 for (int i = 0; i < iterV.Length; i++)
                 {
@@ -155,9 +155,9 @@ namespace SignalStudio.Engine
                     iterV[i].Imaginary = iterV[i].Imaginary - weight * cV3[i].Imaginary;
                 }
 
-                StaticMethods.CalculatePAPR(iterV, rfblanking, out papr, out peak_power);
+                StaticMethods.CalculatePAPR(iterV, rfblanking, out papr, out average_power);
                 // Ends once papr is within 0.05 dB of the threshold or below it. Otherwise the
-                // loop runs max_iter times, or stops when peak_power reaches 0.
+                // loop runs max_iter times, or stops when average_power reaches 0.
                 if (papr - threshold_dB < 0.05)
                 {
                     break;

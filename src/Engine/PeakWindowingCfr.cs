@@ -24,12 +24,12 @@ namespace SignalStudio.Engine
             // used below.
             base.Run();
 
-            PeakWindowingAlgNew peakWindowingCfr = new PeakWindowingAlgNew();
+            PeakWindowingAlgNew cfrAlgorithm = new PeakWindowingAlgNew();
             // A frameLength of zero or less, including the default -1, processes the whole
             // waveform as one frame.
             int len = (frameLength <= 0) ? (int)Input.Length : frameLength;
-            peakWindowingCfr.Initialize(targetPapr, beta, maxWindowLength, maxIteration, len);
-            Complex[] outputArray = peakWindowingCfr.Run(Input.IQArray(), m_RfBlankingMarker);
+            cfrAlgorithm.Initialize(targetPapr, beta, maxWindowLength, maxIteration, len);
+            Complex[] outputArray = cfrAlgorithm.Run(Input.IQArray(), m_RfBlankingMarker);
             // The output keeps the input's markers and header, so only the IQ data changes.
             Output = new SmallWaveform64(outputArray, Input.MarkerArray());
             Output.CopyHeaderFrom(Input);

@@ -146,16 +146,16 @@ namespace SignalStudio.Engine
 
             for (int i = 0; i < count; i++)
             {
-                int newInputLength = estimatedLength + i;
+                int newOutputLength = estimatedLength + i;
 
-                var newFraction = Function.Simplify(new Tuple<int, int>(newInputLength, inputLength));
+                var newFraction = Function.Simplify(new Tuple<int, int>(newOutputLength, inputLength));
 
                 if (newFraction.Item2 <= 20)
                 {
                     return newFraction;
                 }
 
-                var fraction = Function.Simplify(new Tuple<int, int>(newInputLength, inputLength));
+                var fraction = Function.Simplify(new Tuple<int, int>(newOutputLength, inputLength));
 
                 if (fraction.Item2 <= 20)
                 {
