@@ -49,7 +49,7 @@ namespace SignalStudio.Hardware
 		void IsConnectedSetting_PropertyChanged(object sender, PropertyChangedEventArgs e)
 		{
 			connected = Model.SubModels().All(x => x.IsConnected);
-			Execute.OnUIThreadAsync(() => { go(); return Task.CompletedTask; });
+			Execute.OnUIThreadAsync(() => { NotifyConnectedChanged(); return Task.CompletedTask; });
 		}
 		
 		public bool IsConnecting
@@ -158,7 +158,7 @@ namespace SignalStudio.Hardware
 		{
 		}
 		
-		private void go()
+		private void NotifyConnectedChanged()
 		{
 			NotifyOfPropertyChange(() => Connected);
 		}

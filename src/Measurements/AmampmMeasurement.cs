@@ -72,14 +72,14 @@ namespace SignalStudio.Measurements
             m_PowerSig = new double[len];
 
             // One helper is reused for every sample; its properties hold only the last sample.
-            DPD_AM_AM tmp = new DPD_AM_AM();
+            DPD_AM_AM amamAmpm = new DPD_AM_AM();
             for (int i = 0; i < len; ++i)
             {
-                tmp.Run(m_YSig[i], m_XRef[i]);
-                m_PowerSig[i] = tmp.Pout;
-                m_PowerRef[i] = tmp.Pin;
-                m_PowerSigOverPowerRef[i] = tmp.PoutOverPin;
-                m_Phase[i] = tmp.Phase;
+                amamAmpm.Run(m_YSig[i], m_XRef[i]);
+                m_PowerSig[i] = amamAmpm.Pout;
+                m_PowerRef[i] = amamAmpm.Pin;
+                m_PowerSigOverPowerRef[i] = amamAmpm.PoutOverPin;
+                m_Phase[i] = amamAmpm.Phase;
             }
         }
 

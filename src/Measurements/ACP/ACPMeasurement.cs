@@ -151,7 +151,7 @@ namespace SignalStudio.Measurements.ACP
             }
 
             // setup Acqusition settings:
-            double AcquisitionTimetime = m_AcpSettings.WaveformSettings.TimeInterval;
+            double AcquisitionTime = m_AcpSettings.WaveformSettings.TimeInterval;
             double CenterFrequency = m_AcpSettings.SignalAnalyzer.Frequency;
             bool DCCoupled = false;
             string IFDetectorType = "RmsAverage";
@@ -186,7 +186,7 @@ namespace SignalStudio.Measurements.ACP
 
             // Build our settings strings to send to the SA, numbers with the instrument's dot decimals:
             string AcqSettingsStr = string.Format(CultureInfo.InvariantCulture, "\"AcquisitionTime={0},CenterFrequency={1},DCCoupled={2},DetectorType={3},DoNoiseCorrection={4},DoSpurSuppression={5},IFType={6},IncludePowerSpectrum={7}\"",
-                                                  AcquisitionTimetime, CenterFrequency, DCCoupled, IFDetectorType, DoNoiseCorrection, DoSpurSuppression, IFType, IncludePowerSpectrum);
+                                                  AcquisitionTime, CenterFrequency, DCCoupled, IFDetectorType, DoNoiseCorrection, DoSpurSuppression, IFType, IncludePowerSpectrum);
 
             string AnalogSetingsStr = string.Format("\"ElecAttBypass={0},ElecAttenuation={1},IFGain={2},MechAttenuation={3},PreAmpMode={4}\"", ElecAttBypass, ElecAttenuation, IFGain, MechAttenuation, PreAmplifierMode);
 

@@ -187,7 +187,7 @@ namespace SignalStudio.Measurements.ACP
                 List<double> offsetBwList = new List<double>();
                 offsetFreqList.Clear();
                 offsetBwList.Clear();
-                OffsetFreqDefine ovtype = OffsetFreqDefine.CenterToCenter;
+                OffsetFreqDefine offsetFreqDefine = OffsetFreqDefine.CenterToCenter;
 
                 int activeOffsetIndex = 0;
                 try
@@ -209,16 +209,16 @@ namespace SignalStudio.Measurements.ACP
                     switch (ovType.ToUpper())
                     {
                         case "CTOC":
-                            ovtype = OffsetFreqDefine.CenterToCenter;
+                            offsetFreqDefine = OffsetFreqDefine.CenterToCenter;
                             break;
                         case "CTOE":
-                            ovtype = OffsetFreqDefine.CenterToEdge;
+                            offsetFreqDefine = OffsetFreqDefine.CenterToEdge;
                             break;
                         case "ETOC":
-                            ovtype = OffsetFreqDefine.EdgeToCenter;
+                            offsetFreqDefine = OffsetFreqDefine.EdgeToCenter;
                             break;
                         case "ETOE":
-                            ovtype = OffsetFreqDefine.EdgeToEdge;
+                            offsetFreqDefine = OffsetFreqDefine.EdgeToEdge;
                             break;
                     }
 
@@ -257,7 +257,7 @@ namespace SignalStudio.Measurements.ACP
                     throw new Exception("failed to get the user defined ACP setting from SA:" + ex.Message);
                 }
                 AcpSettings.AcpSettings.Configure(1, cf1, cw1, aoStates,
-                            offsetFreqs, offsetBWs, ovtype, sides);
+                            offsetFreqs, offsetBWs, offsetFreqDefine, sides);
             }
 
             // Trace parsing expects comma-separated ASCII. The format is resent unless the reply
