@@ -73,14 +73,13 @@ namespace SignalStudio.Hardware.Calibration
             var capture = this.captureModel.CreateIQCapture();
             // Three blocks of 4096 samples beyond the average count: AverageCount 10 gives 4096 *
             // 13 = 53248 samples.
-            capture.NumberOfSamples = 4096 * (this.playbackModel.CalibrationModel.AverageCount + 3);
+            capture.NumberOfSamples = CalibrationModel.BlockLength * (this.playbackModel.CalibrationModel.AverageCount + 3);
 
             using (var connection = this.captureModel.Build())
             {
                 capture.Run(connection);
             }
-            var complex = capture.Output;
-            this.playbackModel.CalibrationModel.Measure(complex);
+            this.playbackModel.CalibrationModel.Measure(capture.Output);
         }
 
         public void Calibrate()

@@ -297,8 +297,6 @@ namespace SignalStudio.Hardware.Playback
 
         public override bool Download(string pcFileName, string instrumentFileName)
         {
-            var application = this.Ancestor<ApplicationBase>();
-
             if (pcFileName == null)
             {
                 throw new ArgumentNullException("pcFileName");
@@ -362,9 +360,7 @@ namespace SignalStudio.Hardware.Playback
                 return null;
             }
 
-            var sg = MultiChannelEnabled ? connection.SGArray[ChannelIndex] : connection.SG;
-
-            return sg;
+            return MultiChannelEnabled ? connection.SGArray[ChannelIndex] : connection.SG;
         }
 
         private void CheckError(SignalGenerator sg, string instrumentFileName)
@@ -463,9 +459,7 @@ namespace SignalStudio.Hardware.Playback
                 instrument.HardwareResource.UpdateConnection(instrument);
             }
 
-            var extOptions = instrument.HardwareResource.ExtOptions;
-
-            return extOptions;
+            return instrument.HardwareResource.ExtOptions;
         }
     }
 }

@@ -37,8 +37,8 @@ namespace SignalStudio.Measurements.ACP
 
                 sa.Send(":ACPower:BANDwidth:SHAPe FLATtop");
                 // Only the first carrier is sent, so Carriers must have at least one entry.
-                sa.SendNumber("[:SENSe]:ACPower:CARRier:LIST:WIDTh", (double)this.AcpSettings.AcpSettings.CarrierSetup.Carriers[0].CarrierSpacing);
-                sa.SendNumber("[:SENSe]:ACPower:CARRier:LIST:BANDwidth", (double)this.AcpSettings.AcpSettings.CarrierSetup.Carriers[0].MeasureBandwidth);
+                sa.SendNumber("[:SENSe]:ACPower:CARRier:LIST:WIDTh", this.AcpSettings.AcpSettings.CarrierSetup.Carriers[0].CarrierSpacing);
+                sa.SendNumber("[:SENSe]:ACPower:CARRier:LIST:BANDwidth", this.AcpSettings.AcpSettings.CarrierSetup.Carriers[0].MeasureBandwidth);
                 sa.Send("[:SENSe]:ACPower:OFFSet:LIST:STATe " + this.AcpSettings.AcpSettings.GetOffsetStates());
                 sa.Send("[:SENSe]:ACPower:OFFSet:LIST[:FREQuency] " + this.AcpSettings.AcpSettings.GetOffsetFreq());
                 sa.Send("[:SENSe]:ACPower:OFFSet:LIST:BANDwidth " + this.AcpSettings.AcpSettings.GetOffsetBWs());
