@@ -83,25 +83,25 @@ namespace SignalStudio
                 ai.Name = pi.Name;
                 ai.PropertyInfo = pi;
 
-                var dnas = pi.GetCustomAttributes(typeof(DisplayNameAttribute), true);
-                if (dnas != null && dnas.Length > 0)
+                var attributes = pi.GetCustomAttributes(typeof(DisplayNameAttribute), true);
+                if (attributes != null && attributes.Length > 0)
                 {
-                    var dna = pi.GetCustomAttributes(typeof(DisplayNameAttribute), true)[0] as DisplayNameAttribute;
-                    ai.DisplayName = dna != null ? dna.DisplayName : pi.Name;
+                    var attribute = pi.GetCustomAttributes(typeof(DisplayNameAttribute), true)[0] as DisplayNameAttribute;
+                    ai.DisplayName = attribute != null ? attribute.DisplayName : pi.Name;
                 }
 
-                dnas = pi.GetCustomAttributes(typeof(DescriptionAttribute), true);
-                if (dnas != null && dnas.Length > 0)
+                attributes = pi.GetCustomAttributes(typeof(DescriptionAttribute), true);
+                if (attributes != null && attributes.Length > 0)
                 {
-                    var dna = pi.GetCustomAttributes(typeof(DescriptionAttribute), true)[0] as DescriptionAttribute;
-                    ai.Description = dna != null ? dna.Description : pi.Name;
+                    var attribute = pi.GetCustomAttributes(typeof(DescriptionAttribute), true)[0] as DescriptionAttribute;
+                    ai.Description = attribute != null ? attribute.Description : pi.Name;
                 }
 
-                dnas = pi.GetCustomAttributes(typeof(BrowsableAttribute), true);
-                if (dnas != null && dnas.Length > 0)
+                attributes = pi.GetCustomAttributes(typeof(BrowsableAttribute), true);
+                if (attributes != null && attributes.Length > 0)
                 {
-                    var dna = pi.GetCustomAttributes(typeof(BrowsableAttribute), true)[0] as BrowsableAttribute;
-                    ai.Browsable = dna != null ? dna.Browsable : pi.CanRead;
+                    var attribute = pi.GetCustomAttributes(typeof(BrowsableAttribute), true)[0] as BrowsableAttribute;
+                    ai.Browsable = attribute != null ? attribute.Browsable : pi.CanRead;
                 }
 
                 // Add throws on a repeated name, so Initialize may run only once for each set of
@@ -145,8 +145,7 @@ namespace SignalStudio
 
         protected static string FormatKey(string key)
         {
-            var x = dict.Keys.FirstOrDefault(x1 => x1.Equals(key, StringComparison.OrdinalIgnoreCase));
-            return x;
+            return dict.Keys.FirstOrDefault(x => x.Equals(key, StringComparison.OrdinalIgnoreCase));
         }
 
         internal static void EnableConsole()
