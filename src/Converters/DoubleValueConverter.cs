@@ -14,8 +14,7 @@ namespace SignalStudio.Converters
             {
                 // Invariant culture makes the decimal separator always '.', whatever the UI
                 // culture. Values that are not double give null.
-                var result = ((double)value).Clip(double.MinValue, double.MaxValue, 0.000001).ToString(CultureInfo.InvariantCulture);
-                return result;
+                return ((double)value).Clip(double.MinValue, double.MaxValue, 0.000001).ToString(CultureInfo.InvariantCulture);
             }
 
             return null;

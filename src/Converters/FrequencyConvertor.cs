@@ -24,13 +24,11 @@ namespace SignalStudio.Converters
             }
             else if (val >= 1000000000)
             {
-                var val9 = val / 1000000000;
-                return val9.ToString("0.00") + " GHz";
+                return (val / 1000000000).ToString("0.00") + " GHz";
             }
             else if (val >= 1000000)
             {
-                var val6 = val / 1000000;
-                return val6.ToString("0.00") + " MHz";
+                return (val / 1000000).ToString("0.00") + " MHz";
             }
             else if (val >= 1000)
             {

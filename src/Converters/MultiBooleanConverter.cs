@@ -32,9 +32,7 @@ namespace SignalStudio.Converters
 
         public object Convert(object[] values, Type targetType, object parameter, CultureInfo culture)
         {
-            bool ret = MultiVisibilityConverter.Evaluate(Expression, values);
-           
-            return ret;
+            return MultiVisibilityConverter.Evaluate(Expression, values);
         }
 
         public object[] ConvertBack(object value, Type[] targetTypes, object parameter, CultureInfo culture)

@@ -71,10 +71,8 @@ namespace SignalStudio.Converters
 
             // Compiled delegates are cached by expression text and shared by every instance, so
             // the first call fixes the parameter count for that text.
-            var dict = s_dict;
-
             Delegate del;
-            if (!dict.TryGetValue(expression, out del))
+            if (!s_dict.TryGetValue(expression, out del))
             {
                 // Bound values become bool parameters named a, b, c, ... in binding order. For
                 // example, "a && !b" for two bindings. Every value must be a bool when the
@@ -92,7 +90,7 @@ namespace SignalStudio.Converters
                     values);
 
                 del = lambda.Compile();
-                dict.Add(expression, del);
+                s_dict.Add(expression, del);
             }
 
             // A value that is not a bool (unset, null, or still resolving) gives false.
@@ -103,9 +101,7 @@ namespace SignalStudio.Converters
 
             var value = del.DynamicInvoke(values);
             // A result that is not a bool counts as false.
-            var visibility = (value is bool) ? (bool)value : false;
-
-            return visibility;
+            return (value is bool) ? (bool)value : false;
         }
     }
 }

@@ -11,12 +11,12 @@ namespace SignalStudio.Converters
     {
         public object Convert(object value, Type targetType, object parameter,System.Globalization.CultureInfo culture)
         {
-            double resutl = (double)value;
+            double result = (double)value;
             // double.MinValue or anything beyond ±900 is shown as dashes.
-            if(resutl == double.MinValue || (resutl < -900) || resutl > 900 )
+            if(result == double.MinValue || (result < -900) || result > 900 )
                 return "--";
 
-            return resutl.ToString("0.00");
+            return result.ToString("0.00");
         }
 
         /// <summary>

@@ -24,8 +24,7 @@ namespace SignalStudio.Converters
             }
             else if (val >= 1000)
             {
-                var val12 = val / 1000;
-                return val12.ToString("0.00") + " ks";
+                return (val / 1000).ToString("0.00") + " ks";
             }
             else if (val >= 1)
             {
@@ -33,13 +32,11 @@ namespace SignalStudio.Converters
             }
             else if (val >= 0.001)
             {
-                var val2 = val / 0.001;
-                return val2.ToString("0.00") + " ms";
+                return (val / 0.001).ToString("0.00") + " ms";
             }
             else if (val >= 0.000001)
             {
-                var val6 = val / 0.000001;
-                return val6.ToString("0.00") + " us";
+                return (val / 0.000001).ToString("0.00") + " us";
             }
             else if (val >= 0.000000001)
             {
