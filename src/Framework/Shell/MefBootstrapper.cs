@@ -91,10 +91,10 @@ namespace SignalStudio.Framework.Shell
         /// </summary>
         protected override void OnExit(object sender, EventArgs e)
         {
-            var shell = IoC.Get<IApplicationProvider>();
+            var applicationProvider = IoC.Get<IApplicationProvider>();
 
             // The application manager is closed before Caliburn's own exit handling runs.
-            shell.ApplicationManager.Close();
+            applicationProvider.ApplicationManager.Close();
             base.OnExit(sender, e);
         }
 
@@ -127,8 +127,8 @@ namespace SignalStudio.Framework.Shell
             {
                 // The pipe server is listening before the handshake below, so it is reachable once
                 // the launcher sees the event.
-                var am = CreateWcfServer();
-                am.Reset();
+                var applicationManager = CreateWcfServer();
+                applicationManager.Reset();
 
                 // With an Id, this process serves remote control for a launcher that already holds
                 // "<Id>_Mutex" and "<Id>_Event". If either is newly created here, it exits.
@@ -167,9 +167,9 @@ namespace SignalStudio.Framework.Shell
                 }
             }
 
-            var shell = IoC.Get<IApplicationProvider>();
+            var applicationProvider = IoC.Get<IApplicationProvider>();
 
-            shell.ApplicationManager.AddService(typeof(Invoke), new SynchronizationInvoke());
+            applicationProvider.ApplicationManager.AddService(typeof(Invoke), new SynchronizationInvoke());
 
             if (CommandLine.LogFileEnabled)
             {
@@ -182,7 +182,7 @@ namespace SignalStudio.Framework.Shell
                     {
                         fileLog.AppendingEnabled = ai.SubArguments[1].Equals("Append", StringComparison.OrdinalIgnoreCase);
                     }
-                    foreach (var appItem in shell.ApplicationManager.Applications)
+                    foreach (var appItem in applicationProvider.ApplicationManager.Applications)
                     {
                         var log = appItem.Get<Log>();
                         NullChecks.Do(log, x => x.Register(fileLog));
@@ -201,7 +201,7 @@ namespace SignalStudio.Framework.Shell
 
         internal static ApplicationManager CreateWcfServer()
         {
-            var shell = IoC.Get<IApplicationProvider>();
+            var applicationProvider = IoC.Get<IApplicationProvider>();
 
             // The default address includes the process id, so concurrent instances get separate
             // pipes. With an Id the address depends on the Id alone, so a launcher can build it;
@@ -214,10 +214,10 @@ namespace SignalStudio.Framework.Shell
                 {
                     baseAddress = string.Format("net.pipe://localhost/Keysight_{0}", CommandLine.Id);
                 }
-                RemotingService.Start(shell.ApplicationManager, baseAddress);
+                RemotingService.Start(applicationProvider.ApplicationManager, baseAddress);
             }
 
-            return shell.ApplicationManager;
+            return applicationProvider.ApplicationManager;
 
         }
 
@@ -234,7 +234,7 @@ namespace SignalStudio.Framework.Shell
                 typeof(IApplicationProvider), 
             };
 
-            var iss = from x in types
+            var typeAssemblies = from x in types
                       select x.Assembly;
 
             // Comma-separated file names, relative to the executable's folder.
@@ -281,7 +281,7 @@ namespace SignalStudio.Framework.Shell
                 .ToArray();
 
             // Except also removes duplicates and assemblies already in AssemblySource.Instance.
-            return list.Concat(iss).Concat(loaded).Except(AssemblySource.Instance);
+            return list.Concat(typeAssemblies).Concat(loaded).Except(AssemblySource.Instance);
         }
     }
 }
