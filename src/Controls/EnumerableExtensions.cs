@@ -32,9 +32,7 @@ namespace SignalStudio.Controls
 
         public static bool IsDefault<T>(this T value) where T : struct
         {
-            bool valueIsDefault = value.Equals(default(T));
-
-            return valueIsDefault;
+            return value.Equals(default(T));
         }
 
         public static IEnumerable<T> WhereNonNull<T>(this IEnumerable<T> collection)

@@ -17,8 +17,6 @@ namespace SignalStudio.Framework
         protected override void OnDetaching()
         {
             base.OnDetaching();
-
-			var source = AssociatedObject;
         }
     }
 }
