@@ -155,7 +155,7 @@ namespace SignalStudio.Measurements.ACP
 
         /// <summary>
         /// Gives the bandwidth of slots that are on and "0" for the rest. The defaults give
-        /// "2000000, 0, 0, 0, 0, 0". Numbers are formatted with the current culture.
+        /// "2000000, 0, 0, 0, 0, 0". Numbers are formatted with the invariant culture.
         /// </summary>
         public string GetOffsetBWs()
         {
@@ -193,18 +193,18 @@ namespace SignalStudio.Measurements.ACP
         /// </summary>
         public double[] GetOffsetsFreqs()
         {
-            var freqs1 = GetOnOffsets();
+            var onOffsets = GetOnOffsets();
             // GetOnOffsets is a deferred query, so Count() and the foreach each evaluate it again
             // against Offsets.
-            if (freqs1 != null && freqs1.Count() != 0)
+            if (onOffsets != null && onOffsets.Count() != 0)
             {
-                double[] freqs2 = new double[freqs1.Count()];
+                double[] freqs = new double[onOffsets.Count()];
                 int i = 0;
-                foreach (var item in freqs1)
+                foreach (var item in onOffsets)
                 {
-                    freqs2[i++] = item.OffsetFreq;
+                    freqs[i++] = item.OffsetFreq;
                 }
-                return freqs2;
+                return freqs;
             }
             else
                 return null;
@@ -212,16 +212,16 @@ namespace SignalStudio.Measurements.ACP
 
         public double[] GetOffsetsBWs()
         {
-            var bws1 = GetOnOffsets();
-            if (bws1 != null && bws1.Count() != 0)
+            var onOffsets = GetOnOffsets();
+            if (onOffsets != null && onOffsets.Count() != 0)
             {
-                double[] bws2 = new double[bws1.Count()];
+                double[] bws = new double[onOffsets.Count()];
                 int i = 0;
-                foreach (var item in bws1)
+                foreach (var item in onOffsets)
                 {
-                    bws2[i++] = item.IntegBW;
+                    bws[i++] = item.IntegBW;
                 }
-                return bws2;
+                return bws;
             }
             else
                 return null;
